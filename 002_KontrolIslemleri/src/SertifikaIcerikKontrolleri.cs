@@ -168,6 +168,98 @@ namespace KontrolIslemleri
         }
 
 
+        // Nitelikli elektronik sertifika kontrolü (qcStatements uzantısı)
+        public int niteliklilikKontroluYap(X509Certificate kontrolEdilenSertifika)
+        {
+            try
+            {
+                Asn1OctetString qcExtValueData = kontrolEdilenSertifika.GetExtensionValue(new DerObjectIdentifier("1.3.6.1.5.5.7.1.3"));
+                if (qcExtValueData == null)
+                {
+                    return NITELIKLI_DEGIL_QC_UZANTI_EKSIK;
+                }
+
+                Asn1Sequence qcDerSeq = (Asn1Sequence)new Asn1InputStream(qcExtValueData.GetOctets()).ReadObject();
+                bool etsiVar = false;
+                Org.BouncyCastle.Asn1.X509.Qualified.QCStatement btkIfadesi = null;
+                for (int i = 0; i < qcDerSeq.Count; ++i)
+                {
+                    Org.BouncyCastle.Asn1.X509.Qualified.QCStatement ifade = Org.BouncyCastle.Asn1.X509.Qualified.QCStatement.GetInstance(qcDerSeq[i]);
+                    if (ifade.StatementId.Id.Equals("0.4.0.1862.1.1"))
+                    {
+                        etsiVar = true;
+                    }
+                    else if (ifade.StatementId.Id.Equals("2.16.792.1.61.0.1.5070.1.1"))
+                    {
+                        btkIfadesi = ifade;
+                    }
+                }
+
+                if (!etsiVar)
+                {
+                    return NITELIKLI_DEGIL_ETSI_OID_EKSIK;
+                }
+                if (btkIfadesi == null)
+                {
+                    return NITELIKLI_DEGIL_BTK_OID_EKSIK;
+                }
+                IAsn1String aciklama = btkIfadesi.StatementInfo as IAsn1String;
+                if (aciklama == null || aciklama.GetString().Trim().Length == 0)
+                {
+                    return NITELIKLI_DEGIL_QC_ACIKLAMA_EKSIK;
+                }
+                return NITELIKLI;
+            }
+            catch (Exception x)
+            {
+                sonException = x;
+                return KONTROL_SIRASINDA_HATA;
+            }
+        }
+
+        // Sertifika ilkelerinde BTK nitelikli sertifika ibaresi kontrolü
+        public int ilkeKontroluYap(X509Certificate kontrolEdilenSertifika)
+        {
+            try
+            {
+                Asn1OctetString certPoliciesExtValueData = kontrolEdilenSertifika.GetExtensionValue(X509Extensions.CertificatePolicies);
+                if (certPoliciesExtValueData == null)
+                {
+                    return ILKELER_UZANTISI_EKSIK;
+                }
+
+                Asn1Sequence certPolDerSeq = (Asn1Sequence)new Asn1InputStream(certPoliciesExtValueData.GetOctets()).ReadObject();
+                for (int i = 0; i < certPolDerSeq.Count; ++i)
+                {
+                    PolicyInformation pInfo = PolicyInformation.GetInstance(certPolDerSeq[i]);
+                    if (pInfo.PolicyQualifiers == null)
+                    {
+                        continue;
+                    }
+                    for (int j = 0; j < pInfo.PolicyQualifiers.Count; ++j)
+                    {
+                        PolicyQualifierInfo niteleyici = PolicyQualifierInfo.GetInstance(pInfo.PolicyQualifiers[j]);
+                        if (!niteleyici.PolicyQualifierId.Equals(PolicyQualifierID.IdQtUnotice))
+                        {
+                            continue;
+                        }
+                        UserNotice bildirim = new UserNotice(Asn1Sequence.GetInstance(niteleyici.Qualifier));
+                        if (bildirim.ExplicitText != null && System.Text.RegularExpressions.Regex.IsMatch(bildirim.ExplicitText.GetString(), nesProfilPattern))
+                        {
+                            return ILKELER_UYGUN;
+                        }
+                    }
+                }
+
+                return ILKELER_BTK_IBARESI_EKSIK;
+            }
+            catch (Exception e)
+            {
+                sonException = e;
+                return KONTROL_SIRASINDA_HATA;
+            }
+        }
+
         public Exception sonExceptioniVer() {
             return sonException;
         }

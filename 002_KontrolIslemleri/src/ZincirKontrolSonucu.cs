@@ -62,7 +62,7 @@ namespace KontrolIslemleri
             {
                 if (dogrulanamayanSertifika != null)
                 {
-                    string subjectIsmi = (string)((dogrulanamayanSertifika.SubjectDN.GetValues(X509Name.CN))[0]);
+                    string subjectIsmi = (string)((dogrulanamayanSertifika.SubjectDN.GetValueList(X509Name.CN))[0]);
                     if (dogrulamaSonucu == ZINCIRDE_IMZALAYAN_SERTIFIKA_BULUNAMADI)
                     {
                         return subjectIsmi + " isimli sertifikayi imzalayan sertifika bulunamadı";

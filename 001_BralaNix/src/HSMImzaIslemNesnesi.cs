@@ -836,14 +836,14 @@ namespace BralaNix
                         else
                         {
                             this.zincirDogrulamaHataKodu = kokZincirCRLCevap;
-                            this.zincirDogrulamaInfo = (string)((X509Certificate)this.sonDogrulamaZincir[i]).SubjectDN.GetValues(new DerObjectIdentifier("2.5.4.3"))[0];
+                            this.zincirDogrulamaInfo = (string)((X509Certificate)this.sonDogrulamaZincir[i]).SubjectDN.GetValueList(new DerObjectIdentifier("2.5.4.3"))[0];
                             return ESHS_ZINCIRI_DOGRULANAMADI;
                         }
                     }
                     else if (kokZincirOCSPCevap != OCSP_SERTIFIKA_GECERLI)
                     {
                         this.zincirDogrulamaHataKodu = kokZincirOCSPCevap;
-                        this.zincirDogrulamaInfo = (string)((X509Certificate)this.sonDogrulamaZincir[i]).SubjectDN.GetValues(new DerObjectIdentifier("2.5.4.3"))[0];
+                        this.zincirDogrulamaInfo = (string)((X509Certificate)this.sonDogrulamaZincir[i]).SubjectDN.GetValueList(new DerObjectIdentifier("2.5.4.3"))[0];
                         return ESHS_ZINCIRI_DOGRULANAMADI;
                     }
                 }
@@ -1395,7 +1395,7 @@ namespace BralaNix
                      new Org.BouncyCastle.Asn1.Cms.IssuerAndSerialNumber(cert.IssuerDN, cert.SerialNumber));
 
                 Org.BouncyCastle.Asn1.X509.AlgorithmIdentifier digAlgID = new Org.BouncyCastle.Asn1.X509.AlgorithmIdentifier(
-                     new DerObjectIdentifier(this.imzaOzetAlgoritmasi), new DerNull());
+                     new DerObjectIdentifier(this.imzaOzetAlgoritmasi), DerNull.Instance);
 
                 // This hash of the content becomes the message-digest attribute. It must use the
                 // same algorithm as digAlgID, or verifiers will reject the signature.
@@ -1517,7 +1517,7 @@ namespace BralaNix
                     new Org.BouncyCastle.Asn1.Cms.IssuerAndSerialNumber(cert.IssuerDN, cert.SerialNumber));
 
                 Org.BouncyCastle.Asn1.X509.AlgorithmIdentifier digAlgID = new Org.BouncyCastle.Asn1.X509.AlgorithmIdentifier(
-                    new DerObjectIdentifier(this.imzaOzetAlgoritmasi), new DerNull());
+                    new DerObjectIdentifier(this.imzaOzetAlgoritmasi), DerNull.Instance);
 
                 IDigest dig = getDigestObject(imzaOzetAlgoritmasi);
                 dig.BlockUpdate(imzalanacakVeriBytes, 0, imzalanacakVeriBytes.Length);
@@ -1651,7 +1651,7 @@ namespace BralaNix
                      new Org.BouncyCastle.Asn1.Cms.IssuerAndSerialNumber(cert.IssuerDN, cert.SerialNumber));
 
                 Org.BouncyCastle.Asn1.X509.AlgorithmIdentifier digAlgID = new Org.BouncyCastle.Asn1.X509.AlgorithmIdentifier(
-                     new DerObjectIdentifier(this.imzaOzetAlgoritmasi), new DerNull());
+                     new DerObjectIdentifier(this.imzaOzetAlgoritmasi), DerNull.Instance);
 
                 DerSet signedAttributes = formSignedAttributes(veriOzeti, cert, this.icerikDosyaAdiBytes);
                 string sigAlgId = mapHashObjectIdToSignatureAlgObjectId(imzaOzetAlgoritmasi);
@@ -1726,7 +1726,7 @@ namespace BralaNix
                      new Org.BouncyCastle.Asn1.Cms.IssuerAndSerialNumber(cert.IssuerDN, cert.SerialNumber));
 
                 Org.BouncyCastle.Asn1.X509.AlgorithmIdentifier digAlgID = new Org.BouncyCastle.Asn1.X509.AlgorithmIdentifier(
-                     new DerObjectIdentifier(this.imzaOzetAlgoritmasi), new DerNull());
+                     new DerObjectIdentifier(this.imzaOzetAlgoritmasi), DerNull.Instance);
 
                 DerSet signedAttributes = formSignedAttributes(veriOzeti, cert, this.icerikDosyaAdiBytes);
                 string sigAlgId = mapHashObjectIdToSignatureAlgObjectId(imzaOzetAlgoritmasi);

@@ -1620,7 +1620,7 @@ namespace BralaNix
 
                 SignerIdentifier signerId = new SignerIdentifier(new IssuerAndSerialNumber(signerCert.IssuerDN, signerCert.SerialNumber));
                 
-                AlgorithmIdentifier digestAlgorithm = new AlgorithmIdentifier(new DerObjectIdentifier(this.imzaOzetAlgoritmasi), new DerNull());
+                AlgorithmIdentifier digestAlgorithm = new AlgorithmIdentifier(new DerObjectIdentifier(this.imzaOzetAlgoritmasi), DerNull.Instance);
 
                 Org.BouncyCastle.Crypto.IDigest contentDigest = this.getDigestObject(this.imzaOzetAlgoritmasi);
                 contentDigest.BlockUpdate(fileContentBytes, 0, fileContentBytes.Length);
@@ -1744,7 +1744,7 @@ namespace BralaNix
                 X509Certificate signerCert = this.certsInSlots[slotIndeks][sertifikaIndeks].getSertifika();
 
                 SignerIdentifier signerId = new SignerIdentifier(new IssuerAndSerialNumber(signerCert.IssuerDN, signerCert.SerialNumber));
-                AlgorithmIdentifier digestAlgorithm = new AlgorithmIdentifier(new DerObjectIdentifier(this.imzaOzetAlgoritmasi), new DerNull());
+                AlgorithmIdentifier digestAlgorithm = new AlgorithmIdentifier(new DerObjectIdentifier(this.imzaOzetAlgoritmasi), DerNull.Instance);
                 Org.BouncyCastle.Crypto.IDigest contentDigest = this.getDigestObject(this.imzaOzetAlgoritmasi);
                 contentDigest.BlockUpdate(fileContentBytes, 0, fileContentBytes.Length);
                 byte[] outputBytes = new byte[contentDigest.GetDigestSize()];
@@ -1887,7 +1887,7 @@ namespace BralaNix
                 X509Certificate signerCert = this.certsInSlots[slotIndeks][sertifikaIndeks].getSertifika();
 
                 SignerIdentifier signerId = new SignerIdentifier(new IssuerAndSerialNumber(signerCert.IssuerDN, signerCert.SerialNumber));                
-                AlgorithmIdentifier digestAlgorithm = new AlgorithmIdentifier(new DerObjectIdentifier(this.imzaOzetAlgoritmasi), new DerNull());
+                AlgorithmIdentifier digestAlgorithm = new AlgorithmIdentifier(new DerObjectIdentifier(this.imzaOzetAlgoritmasi), DerNull.Instance);
 
                 DerSet signedAttributes = formSignedAttributes(veriOzeti, signerCert, this.icerikDosyaAdiBytes, false);
 
@@ -1969,7 +1969,7 @@ namespace BralaNix
                 X509Certificate signerCert = parser.ReadCertificate(certBytes);
 
                 SignerIdentifier signerId = new SignerIdentifier(new IssuerAndSerialNumber(signerCert.IssuerDN, signerCert.SerialNumber));                
-                AlgorithmIdentifier digestAlgorithm = new AlgorithmIdentifier(new DerObjectIdentifier(this.imzaOzetAlgoritmasi), new DerNull());
+                AlgorithmIdentifier digestAlgorithm = new AlgorithmIdentifier(new DerObjectIdentifier(this.imzaOzetAlgoritmasi), DerNull.Instance);
 
                 DerSet signedAttributes = formSignedAttributes(veriOzeti, signerCert, this.icerikDosyaAdiBytes, false, dateParam);
 
@@ -2031,7 +2031,7 @@ namespace BralaNix
                 X509Certificate signerCert = parser.ReadCertificate(certBytes);
 
                 SignerIdentifier signerId = new SignerIdentifier(new IssuerAndSerialNumber(signerCert.IssuerDN, signerCert.SerialNumber));
-                AlgorithmIdentifier digestAlgorithm = new AlgorithmIdentifier(new DerObjectIdentifier(this.imzaOzetAlgoritmasi), new DerNull());
+                AlgorithmIdentifier digestAlgorithm = new AlgorithmIdentifier(new DerObjectIdentifier(this.imzaOzetAlgoritmasi), DerNull.Instance);
 
                 DerSet signedAttributes = formSignedAttributes(veriOzeti, signerCert, this.icerikDosyaAdiBytes, false, dateParam);                
 
@@ -2090,7 +2090,7 @@ namespace BralaNix
                 X509Certificate signerCert = parser.ReadCertificate(certBytes);
 
                 SignerIdentifier signerId = new SignerIdentifier(new IssuerAndSerialNumber(signerCert.IssuerDN, signerCert.SerialNumber));
-                AlgorithmIdentifier digestAlgorithm = new AlgorithmIdentifier(new DerObjectIdentifier(this.imzaOzetAlgoritmasi), new DerNull());
+                AlgorithmIdentifier digestAlgorithm = new AlgorithmIdentifier(new DerObjectIdentifier(this.imzaOzetAlgoritmasi), DerNull.Instance);
 
                 DerSet signedAttributes = formSignedAttributes(veriOzeti, signerCert, this.icerikDosyaAdiBytes, false, dateParam);
 

@@ -54,7 +54,7 @@ namespace BralaNix
             if (sertifika != null)
             {
                 // CN -> CommonNames
-                ArrayList CommonNames = sertifika.SubjectDN.GetValues(new DerObjectIdentifier("2.5.4.3"));
+                System.Collections.IList CommonNames = sertifika.SubjectDN.GetValueList(new DerObjectIdentifier("2.5.4.3"));
 
                 // An absent attribute yields null rather than an empty string, so callers can tell
                 // a missing value from an empty one.
@@ -81,7 +81,7 @@ namespace BralaNix
             if (sertifika != null)
             {
                 // C -> Countries
-                ArrayList Countries = sertifika.SubjectDN.GetValues(new DerObjectIdentifier("2.5.4.6"));
+                System.Collections.IList Countries = sertifika.SubjectDN.GetValueList(new DerObjectIdentifier("2.5.4.6"));
 
                 if (Countries == null || Countries.Count == 0)
                     return null;
@@ -106,7 +106,7 @@ namespace BralaNix
             if (sertifika != null)
             {
                 // L -> Localities
-                ArrayList Localities = sertifika.SubjectDN.GetValues(new DerObjectIdentifier("2.5.4.7"));
+                System.Collections.IList Localities = sertifika.SubjectDN.GetValueList(new DerObjectIdentifier("2.5.4.7"));
 
                 if (Localities == null || Localities.Count == 0)
                     return null;
@@ -130,7 +130,7 @@ namespace BralaNix
             if (sertifika != null)
             {
                 // O -> OrganizationName
-                ArrayList OrganizationNames = sertifika.SubjectDN.GetValues(new DerObjectIdentifier("2.5.4.10"));
+                System.Collections.IList OrganizationNames = sertifika.SubjectDN.GetValueList(new DerObjectIdentifier("2.5.4.10"));
 
                 if (OrganizationNames == null || OrganizationNames.Count == 0)
                     return null;
@@ -154,7 +154,7 @@ namespace BralaNix
             if (sertifika != null)
             {
                 // OU -> OrganizationalUnits
-                ArrayList OrganizationalUnits = sertifika.SubjectDN.GetValues(new DerObjectIdentifier("2.5.4.11"));
+                System.Collections.IList OrganizationalUnits = sertifika.SubjectDN.GetValueList(new DerObjectIdentifier("2.5.4.11"));
 
                 if (OrganizationalUnits == null || OrganizationalUnits.Count == 0)
                     return null;
@@ -179,7 +179,7 @@ namespace BralaNix
             if (sertifika != null)
             {
                 // SN -> SerialNumber
-                ArrayList SerialNumber = sertifika.SubjectDN.GetValues(new DerObjectIdentifier("2.5.4.5"));
+                System.Collections.IList SerialNumber = sertifika.SubjectDN.GetValueList(new DerObjectIdentifier("2.5.4.5"));
 
                 if (SerialNumber == null || SerialNumber.Count == 0)
                     return null;
@@ -225,7 +225,7 @@ namespace BralaNix
             if (sertifika != null)
             {
                 // CN -> CommonNames
-                ArrayList CommonNames = sertifika.IssuerDN.GetValues(new DerObjectIdentifier("2.5.4.3"));
+                System.Collections.IList CommonNames = sertifika.IssuerDN.GetValueList(new DerObjectIdentifier("2.5.4.3"));
 
                 if (CommonNames == null || CommonNames.Count == 0)
                     return null;
@@ -274,6 +274,37 @@ namespace BralaNix
             // This is the same zero-tick sentinel as the start time when no certificate was
             // parsed.
             return new DateTime(0);
+        }
+
+        /// <summary>
+        /// Sertifikayi imzalayan ESHS sertifikasinin adresini (Authority Information Access,
+        /// id-ad-caIssuers) alir.
+        /// </summary>
+        /// <returns>
+        /// Adres; uzanti yoksa veya sertifika okunamadiysa null
+        /// </returns>
+        public string sertifikayiImzalayanESHSSertifikasiAdresiniAl()
+        {
+            try
+            {
+                Asn1OctetString aiaExt = sertifika.GetExtensionValue(Org.BouncyCastle.Asn1.X509.X509Extensions.AuthorityInfoAccess);
+                if (aiaExt == null)
+                    return null;
+
+                Org.BouncyCastle.Asn1.X509.AuthorityInformationAccess aia = Org.BouncyCastle.Asn1.X509.AuthorityInformationAccess.GetInstance(
+                    Asn1Object.FromByteArray(aiaExt.GetOctets()));
+                foreach (Org.BouncyCastle.Asn1.X509.AccessDescription adres in aia.GetAccessDescriptions())
+                {
+                    if (adres.AccessMethod.Equals(Org.BouncyCastle.Asn1.X509.AccessDescription.IdADCAIssuers)
+                        && adres.AccessLocation.TagNo == Org.BouncyCastle.Asn1.X509.GeneralName.UniformResourceIdentifier)
+                        return DerIA5String.GetInstance(adres.AccessLocation.Name).GetString();
+                }
+                return null;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
     }
 }

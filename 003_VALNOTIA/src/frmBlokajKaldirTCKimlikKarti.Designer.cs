@@ -232,6 +232,7 @@ namespace VALNOTIA
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "8";
             this.Load += new System.EventHandler(this.frmBlokajKaldirTCKimlikKarti_Load);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.frmBlokajKaldir_FormClosing);
             this.groupBox1.ResumeLayout(false);
             this.groupBox1.PerformLayout();
             this.groupBox2.ResumeLayout(false);

@@ -80,7 +80,7 @@ namespace VALNOTIA
                 {
                     X509CertificateParser parser = new X509CertificateParser();
                     certON = parser.ReadCertificate(bytesOnSertifika);
-                    ArrayList values = certON.SubjectDN.GetValues(new DerObjectIdentifier("2.5.4.5"));
+                    IList values = certON.SubjectDN.GetValueList(new DerObjectIdentifier("2.5.4.5"));
                     if (values == null || values.Count == 0)
                     {
                         isTCKimlik = false;

@@ -314,6 +314,13 @@ namespace Security.Tests
             CmsSignedData ayrik = new CmsSignedData(new CmsProcessableByteArray(veri), hsm.dosyadanAyrikImzaOlustur(0, 0, 0, dosya));
             dogrula(ayrik, tekImzaci(ayrik));
 
+            hsm.sertifikayiDogrula(0, 1);
+            byte[] ozet = DigestUtilities.CalculateDigest("SHA-256", veri);
+            var ecDogrulayici = SignerUtilities.GetSigner("SHA256withECDSA");
+            ecDogrulayici.Init(false, o.Sertifika("ec").GetPublicKey());
+            ecDogrulayici.BlockUpdate(veri, 0, veri.Length);
+            Assert.True(ecDogrulayici.VerifySignature(hsm.basitImzaOlustur(0, 1, 1, ozet, HSMImzaIslemNesnesi.ECC_ALGORITHM_ID)));
+
             CmsSignedData seri = new CmsSignedData(hsm.imzaOlustur(0, 0, hsm.imzaOlustur(0, 0, veri)));
             SignerInformation dis = tekImzaci(seri);
             dogrula(seri, dis);

@@ -1000,7 +1000,7 @@ namespace BralaNix
 
                 if (certKeyAlgId.Equals(ECC_ALGORITHM_ID))
                 {
-                    return getECCFinalValue(CardLibraryW.signUsingECC(slotIndeks, sertifikaIndeks, imzalanacakVeri));
+                    return ImzaIslemNesnesi.getECCFinalValue(CardLibraryW.signUsingECC(slotIndeks, sertifikaIndeks, imzalanacakVeri));
                 }
                 else
                 {
@@ -1046,7 +1046,7 @@ namespace BralaNix
 
                 if (certKeyAlgId.Equals(ECC_ALGORITHM_ID))
                 {
-                    return getECCFinalValue(CardLibraryW.signUsingECCHSMW(slotIndeks, privKeyIndeks, sertifikaIndeks, imzalanacakVeri));
+                    return ImzaIslemNesnesi.getECCFinalValue(CardLibraryW.signUsingECCHSMW(slotIndeks, privKeyIndeks, sertifikaIndeks, imzalanacakVeri));
                 }
                 else
                 {
@@ -1448,7 +1448,7 @@ namespace BralaNix
                             this.hataDetayNo = ISLEM_YAPILIRKEN_HATA_OLUSTU;
                             return null;
                         }
-                        encDigest = new DerOctetString(getECCFinalValue(cardSignature));
+                        encDigest = new DerOctetString(ImzaIslemNesnesi.getECCFinalValue(cardSignature));
                     }
                     else
                     {

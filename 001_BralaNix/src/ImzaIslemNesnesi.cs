@@ -3081,6 +3081,9 @@ namespace BralaNix
 
             Array.Copy(signatureOutput, 0, r, 0, r.Length);
             Array.Copy(signatureOutput, r.Length, s, 0, s.Length);
+            // the card gives r and s at fixed length; a DER INTEGER has no leading zero bytes
+            r = new BigInteger(1, r).ToByteArrayUnsigned();
+            s = new BigInteger(1, s).ToByteArrayUnsigned();
 
             // a positive INTEGER needs a leading zero when its high bit is set
             if (r.Length > 0 && (r[0] & 0x80) != 0)

@@ -32,7 +32,7 @@ namespace VALNOTIA.PALMAWS
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         VALNOTIA.PALMAWS.guncelValnotiaVersiyonuAlResponse1 VALNOTIA.PALMAWS.SertifikaAktivasyon.guncelValnotiaVersiyonuAl(VALNOTIA.PALMAWS.guncelValnotiaVersiyonuAlRequest request)
         {
-            return base.Channel.guncelValnotiaVersiyonuAl(request);
+            return baglamsizCagir(() => base.Channel.guncelValnotiaVersiyonuAl(request));
         }
         
         public VALNOTIA.PALMAWS.platanResponse guncelValnotiaVersiyonuAl()
@@ -45,25 +45,25 @@ namespace VALNOTIA.PALMAWS
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         VALNOTIA.PALMAWS.sertifikaAktivasyonSMSGonderResponse1 VALNOTIA.PALMAWS.SertifikaAktivasyon.sertifikaAktivasyonSMSGonder(VALNOTIA.PALMAWS.sertifikaAktivasyonSMSGonderRequest request)
         {
-            return base.Channel.sertifikaAktivasyonSMSGonder(request);
+            return baglamsizCagir(() => base.Channel.sertifikaAktivasyonSMSGonder(request));
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         VALNOTIA.PALMAWS.sertifikaAktivasyonBildirPUKResponse1 VALNOTIA.PALMAWS.SertifikaAktivasyon.sertifikaAktivasyonBildirPUK(VALNOTIA.PALMAWS.sertifikaAktivasyonBildirPUKRequest request)
         {
-            return base.Channel.sertifikaAktivasyonBildirPUK(request);
+            return baglamsizCagir(() => base.Channel.sertifikaAktivasyonBildirPUK(request));
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         VALNOTIA.PALMAWS.sertifikaAktivasyonBildirResponse1 VALNOTIA.PALMAWS.SertifikaAktivasyon.sertifikaAktivasyonBildir(VALNOTIA.PALMAWS.sertifikaAktivasyonBildirRequest request)
         {
-            return base.Channel.sertifikaAktivasyonBildir(request);
+            return baglamsizCagir(() => base.Channel.sertifikaAktivasyonBildir(request));
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         VALNOTIA.PALMAWS.pukSeedAlResponse1 VALNOTIA.PALMAWS.SertifikaAktivasyon.pukSeedAl(VALNOTIA.PALMAWS.pukSeedAlRequest request)
         {
-            return base.Channel.pukSeedAl(request);
+            return baglamsizCagir(() => base.Channel.pukSeedAl(request));
         }
         
         public VALNOTIA.PALMAWS.platanResponse pukSeedAl(string kullaniciAdi, string kullaniciParola, string tckn, string sertifikaSeriNo, string kartSeriNo, string onayKodu)
@@ -77,6 +77,22 @@ namespace VALNOTIA.PALMAWS
             inValue.onayKodu = onayKodu;
             VALNOTIA.PALMAWS.pukSeedAlResponse1 retVal = ((VALNOTIA.PALMAWS.SertifikaAktivasyon)(this)).pukSeedAl(inValue);
             return retVal.@return;
+        }
+        
+        // Mono'nun HttpWebRequest'i yanitin devamini cagiranin SynchronizationContext'ine gonderebilir; senkron
+        // cagrida bekleyen WinForms is parcacigi onu hic islemez. Servis cagrisi baglamsiz yapilir.
+        static T baglamsizCagir<T>(System.Func<T> cagri)
+        {
+            System.Threading.SynchronizationContext baglam = System.Threading.SynchronizationContext.Current;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                return cagri();
+            }
+            finally
+            {
+                System.Threading.SynchronizationContext.SetSynchronizationContext(baglam);
+            }
         }
     }
 }

@@ -72,7 +72,6 @@ namespace SanalEshs
         void cevapla(HttpListenerContext istek)
         {
             string yol = istek.Request.Url.AbsolutePath.TrimStart('/');
-            istek.Response.KeepAlive = false;
             byte[] govde = new byte[0];
             if (istek.Request.HasEntityBody)
             {

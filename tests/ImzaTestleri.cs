@@ -210,9 +210,15 @@ namespace Security.Tests
             hazir();
             string dosya = Path.Combine(o.Klasor, "belge.bin");
             File.WriteAllBytes(dosya, veri);
+            byte[] dosyadan;
+            // başka bir programın yalnız okumak için açtığı belge de imzalanır
+            using (new FileStream(dosya, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                dosyadan = imza.dosyadanAyrikImzaOlustur(0, 1, dosya);
+            }
             byte[][] imzalar = {
                 imza.ayrikImzaOlustur(0, 0, veri),
-                imza.dosyadanAyrikImzaOlustur(0, 1, dosya),
+                dosyadan,
                 imza.hazirOzetImzala(0, 0, DigestUtilities.CalculateDigest("SHA-256", veri)) };
             foreach (byte[] ayrik in imzalar)
             {
@@ -289,9 +295,72 @@ namespace Security.Tests
             imza.akilliKartOturumuAc(0);
             Assert.Null(imza.imzaOlustur(0, 0, veri));
             Assert.Equal(ImzaIslemNesnesi.ISLEM_SIRASI_UYGUN_DEGIL, imza.hataDetayNumarasiAl());
+            Assert.Null(imza.ayrikImzaOlustur(0, 0, veri));
+            Assert.Equal(ImzaIslemNesnesi.ISLEM_SIRASI_UYGUN_DEGIL, imza.hataDetayNumarasiAl());
             imza.akilliKartLogin(0, Kurulum.KART_PIN);
             Assert.Null(imza.imzaOlustur(0, 0, veri));
             Assert.Equal(ImzaIslemNesnesi.SERTIFIKA_GECERSIZ, imza.hataDetayNumarasiAl());
+            string dosya = Path.Combine(o.Klasor, "dogrulanmamis.bin");
+            File.WriteAllBytes(dosya, veri);
+            Assert.Null(imza.ayrikImzaOlustur(0, 0, veri));
+            Assert.Null(imza.dosyadanAyrikImzaOlustur(0, 0, dosya));
+            Assert.Null(imza.hazirOzetImzala(0, 0, DigestUtilities.CalculateDigest("SHA-256", veri)));
+            Assert.Equal(ImzaIslemNesnesi.SERTIFIKA_GECERSIZ, imza.hataDetayNumarasiAl());
+        }
+
+        HSMImzaIslemNesnesi hsmHazir()
+        {
+            HSMImzaIslemNesnesi hsm = new HSMImzaIslemNesnesi();
+            Assert.Equal(TAMAM, hsm.hsmFirmaKutuphanesiYukle("akisp11.dll"));
+            Assert.Equal(TAMAM, hsm.hsmOturumuAc(0));
+            Assert.Equal(TAMAM, hsm.hsmLogin(0, Kurulum.KART_PIN));
+            Assert.Equal(TAMAM, hsm.hsmSertifikaOku(0));
+            return hsm;
+        }
+
+        [Fact]
+        public void Hsm_AyrikVeParalelEcImzaDogrulanmisSertifikaIster()
+        {
+            HSMImzaIslemNesnesi hsm = hsmHazir();
+            string dosya = Path.Combine(o.Klasor, "hsm-ec.bin");
+            File.WriteAllBytes(dosya, veri);
+            Assert.Null(hsm.ayrikImzaOlustur(0, 1, veri));
+            Assert.Null(hsm.dosyadanAyrikImzaOlustur(0, 1, dosya));
+            Assert.Null(hsm.dosyadanAyrikImzaOlustur(0, 1, 1, dosya));
+            Assert.Equal(HSMImzaIslemNesnesi.SERTIFIKA_GECERSIZ, hsm.hataDetayNumarasiAl());
+
+            hsm.eshsSertifikasiYukle(o.Sertifika("kok").GetEncoded());
+            hsm.eshsSertifikasiYukle(o.Sertifika("alt").GetEncoded());
+            Assert.Equal(HSMImzaIslemNesnesi.SERTIFIKA_GECERLI, hsm.sertifikayiDogrula(0, 1));
+            // EC imzanın r ve s değerleri her seferinde başka; DER kodlaması birkaç imzada sınanır
+            for (int i = 0; i < 4; i++)
+            {
+                foreach (byte[] ayrik in new[] { hsm.ayrikImzaOlustur(0, 1, veri), hsm.dosyadanAyrikImzaOlustur(0, 1, dosya), hsm.dosyadanAyrikImzaOlustur(0, 1, 1, dosya) })
+                {
+                    CmsSignedData cms = new CmsSignedData(new CmsProcessableByteArray(veri), ayrik);
+                    dogrula(cms, tekImzaci(cms));
+                }
+            }
+            CmsSignedData paralel = new CmsSignedData(hsm.paralelImzaOlustur(0, 1, hsm.imzaOlustur(0, 1, veri)));
+            Assert.Equal(2, paralel.GetSignerInfos().Count);
+            foreach (SignerInformation imzaci in paralel.GetSignerInfos().GetSigners())
+            {
+                dogrula(paralel, imzaci);
+            }
+        }
+
+        [Fact]
+        public void Hsm_KokeBaglanmayanIndirilenAltKokSaklanmaz()
+        {
+            HSMImzaIslemNesnesi hsm = hsmHazir();
+            hsm.altKokleriOtomatikIndir(true);
+            // kök yüklü değil: indirilen alt kök yüklü bir köke bağlanmaz
+            Assert.Equal(HSMImzaIslemNesnesi.SERTIFIKA_GECERSIZ, hsm.sertifikayiDogrula(0, 0));
+            hsm.altKokleriOtomatikIndir(false);
+            hsm.eshsSertifikasiYukle(o.Sertifika("kok").GetEncoded());
+            Assert.Equal(HSMImzaIslemNesnesi.SERTIFIKA_GECERSIZ, hsm.sertifikayiDogrula(0, 0));
+            hsm.altKokleriOtomatikIndir(true);
+            Assert.Equal(HSMImzaIslemNesnesi.SERTIFIKA_GECERLI, hsm.sertifikayiDogrula(0, 0));
         }
 
         [Fact]

@@ -695,6 +695,7 @@ namespace BralaNix
             // The chain left over from an earlier call is dropped here, because the OCSP and CRL
             // checks read the chain of the most recent validation.
             this.sonDogrulamaZincir.Clear();
+            this.certStatusInSlots[slotIndeks][sertifikaIndeks] = 0;
             // When downloading is enabled, missing intermediates are fetched and appended to
             // eshsSertifikalari before the loop below searches that list.
             if (this.altKokleriWebdenIndir)
@@ -1000,7 +1001,7 @@ namespace BralaNix
 
                 if (certKeyAlgId.Equals(ECC_ALGORITHM_ID))
                 {
-                    return ImzaIslemNesnesi.getECCFinalValue(CardLibraryW.signUsingECC(slotIndeks, sertifikaIndeks, imzalanacakVeri));
+                    return getECCFinalValue(CardLibraryW.signUsingECC(slotIndeks, sertifikaIndeks, imzalanacakVeri));
                 }
                 else
                 {
@@ -1046,7 +1047,7 @@ namespace BralaNix
 
                 if (certKeyAlgId.Equals(ECC_ALGORITHM_ID))
                 {
-                    return ImzaIslemNesnesi.getECCFinalValue(CardLibraryW.signUsingECCHSMW(slotIndeks, privKeyIndeks, sertifikaIndeks, imzalanacakVeri));
+                    return getECCFinalValue(CardLibraryW.signUsingECCHSMW(slotIndeks, privKeyIndeks, sertifikaIndeks, imzalanacakVeri));
                 }
                 else
                 {
@@ -1163,8 +1164,8 @@ namespace BralaNix
                 // The digest is created before any checks, so an algorithm unknown to
                 // getDigestObject fails here and is caught.
                 IDigest dig = getDigestObject(imzaOzetAlgoritmasi);
-                // Unlike the signing methods above, this method does not check the session, login
-                // or certificate validation state before signing.
+                // The session, login and certificate validation state are checked where the
+                // detached package is built.
                 dig.BlockUpdate(imzalanacakVeri, 0, imzalanacakVeri.Length);
                 byte[] imzaliVeriOzet = new byte[dig.GetDigestSize()];
                 dig.DoFinal(imzaliVeriOzet, 0);
@@ -1448,7 +1449,7 @@ namespace BralaNix
                             this.hataDetayNo = ISLEM_YAPILIRKEN_HATA_OLUSTU;
                             return null;
                         }
-                        encDigest = new DerOctetString(ImzaIslemNesnesi.getECCFinalValue(cardSignature));
+                        encDigest = new DerOctetString(getECCFinalValue(cardSignature));
                     }
                     else
                     {
@@ -1526,7 +1527,8 @@ namespace BralaNix
 
                 DerSet signedAttributes = formSignedAttributes(imzaliVeriHash, cert, this.icerikDosyaAdiBytes);
 
-                string sigAlgOid = mapHashObjectIdToSignatureAlgObjectId(this.imzaOzetAlgoritmasi);
+                string certKeyAlgId = cert.CertificateStructure.SubjectPublicKeyInfo.AlgorithmID.ObjectID.ToString();
+                string sigAlgOid = mapHashObjectIdToSignatureAlgObjectId(this.imzaOzetAlgoritmasi, certKeyAlgId);
                 if (sigAlgOid == null)
                 {
 
@@ -1549,9 +1551,9 @@ namespace BralaNix
                     dig.DoFinal(finalAttrHash, 0);
                     byte[] digInfoDerEnc = new Org.BouncyCastle.Asn1.X509.DigestInfo(digAlgID, finalAttrHash).GetDerEncoded();
 
-                    // Only the RSA card call is used here, matching the RSA-only algorithm OID
-                    // from the one-argument mapping.
-                    byte[] cardSignature = CardLibraryW.signUsingRSAW(slotIndeks, sertifikaIndeks, digInfoDerEnc);
+                    // The card call follows the key type, as the signature algorithm OID does.
+                    byte[] cardSignature = certKeyAlgId.Equals(ECC_ALGORITHM_ID) ? CardLibraryW.signUsingECC(slotIndeks, sertifikaIndeks, finalAttrHash)
+                        : CardLibraryW.signUsingRSAW(slotIndeks, sertifikaIndeks, digInfoDerEnc);
                     if (cardSignature == null)
                     {
                         if (writeCons)
@@ -1561,7 +1563,7 @@ namespace BralaNix
                         this.hataDetayNo = ISLEM_YAPILIRKEN_HATA_OLUSTU;
                         return null;
                     }
-                    DerOctetString encDigest = new DerOctetString(cardSignature);
+                    DerOctetString encDigest = new DerOctetString(certKeyAlgId.Equals(ECC_ALGORITHM_ID) ? getECCFinalValue(cardSignature) : cardSignature);
 
                     Org.BouncyCastle.Asn1.Cms.SignerInfo sinfo = new Org.BouncyCastle.Asn1.Cms.SignerInfo(
                     signerIdtf, digAlgID, signedAttributes, digSigAlgId, encDigest, null);
@@ -1641,6 +1643,16 @@ namespace BralaNix
         {
             try
             {
+                if ((slotIndeks >= this.slotCount) || (this.status != 2) || (this.isSessionOpenOrLogin == null) || (this.isSessionOpenOrLogin[slotIndeks] != 4))
+                {
+                    this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
+                    return null;
+                }
+                if (this.certStatusInSlots[slotIndeks][sertifikaIndeks] != 1)
+                {
+                    this.hataDetayNo = SERTIFIKA_GECERSIZ;
+                    return null;
+                }
                 // A null content marks the signature as detached; verifiers must supply the
                 // original data themselves.
                 Org.BouncyCastle.Asn1.Cms.ContentInfo cinfo = new Org.BouncyCastle.Asn1.Cms.ContentInfo(idData, null);
@@ -1654,7 +1666,8 @@ namespace BralaNix
                      new DerObjectIdentifier(this.imzaOzetAlgoritmasi), DerNull.Instance);
 
                 DerSet signedAttributes = formSignedAttributes(veriOzeti, cert, this.icerikDosyaAdiBytes);
-                string sigAlgId = mapHashObjectIdToSignatureAlgObjectId(imzaOzetAlgoritmasi);
+                string certKeyAlgId = cert.CertificateStructure.SubjectPublicKeyInfo.AlgorithmID.ObjectID.ToString();
+                string sigAlgId = mapHashObjectIdToSignatureAlgObjectId(imzaOzetAlgoritmasi, certKeyAlgId);
                 if (sigAlgId == null)
                 {
 
@@ -1676,7 +1689,8 @@ namespace BralaNix
                 dig.DoFinal(finalAttrHash, 0);
                 byte[] digInfoDerEnc = new Org.BouncyCastle.Asn1.X509.DigestInfo(digAlgID, finalAttrHash).GetDerEncoded();
 
-                byte[] cardSignature = CardLibraryW.signUsingRSAW(slotIndeks, sertifikaIndeks, digInfoDerEnc);
+                byte[] cardSignature = certKeyAlgId.Equals(ECC_ALGORITHM_ID) ? CardLibraryW.signUsingECC(slotIndeks, sertifikaIndeks, finalAttrHash)
+                    : CardLibraryW.signUsingRSAW(slotIndeks, sertifikaIndeks, digInfoDerEnc);
                 if (cardSignature == null)
                 {
                     if (writeCons)
@@ -1686,7 +1700,7 @@ namespace BralaNix
                     this.hataDetayNo = 12;
                     return null;
                 }
-                DerOctetString encDigest = new DerOctetString(cardSignature);
+                DerOctetString encDigest = new DerOctetString(certKeyAlgId.Equals(ECC_ALGORITHM_ID) ? getECCFinalValue(cardSignature) : cardSignature);
 
                 Org.BouncyCastle.Asn1.Cms.SignerInfo sinfo = new Org.BouncyCastle.Asn1.Cms.SignerInfo(
                     signerIdtf, digAlgID, signedAttributes, digSigAlgId, encDigest, null);
@@ -1718,6 +1732,16 @@ namespace BralaNix
         {
             try
             {
+                if ((slotIndeks >= this.slotCount) || (this.status != 2) || (this.isSessionOpenOrLogin == null) || (this.isSessionOpenOrLogin[slotIndeks] != 4))
+                {
+                    this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
+                    return null;
+                }
+                if (this.certStatusInSlots[slotIndeks][sertifikaIndeks] != 1)
+                {
+                    this.hataDetayNo = SERTIFIKA_GECERSIZ;
+                    return null;
+                }
                 Org.BouncyCastle.Asn1.Cms.ContentInfo cinfo = new Org.BouncyCastle.Asn1.Cms.ContentInfo(idData, null);
 
                 X509Certificate cert = this.certsInSlots[slotIndeks][sertifikaIndeks].getSertifika();
@@ -1729,7 +1753,8 @@ namespace BralaNix
                      new DerObjectIdentifier(this.imzaOzetAlgoritmasi), DerNull.Instance);
 
                 DerSet signedAttributes = formSignedAttributes(veriOzeti, cert, this.icerikDosyaAdiBytes);
-                string sigAlgId = mapHashObjectIdToSignatureAlgObjectId(imzaOzetAlgoritmasi);
+                string certKeyAlgId = cert.CertificateStructure.SubjectPublicKeyInfo.AlgorithmID.ObjectID.ToString();
+                string sigAlgId = mapHashObjectIdToSignatureAlgObjectId(imzaOzetAlgoritmasi, certKeyAlgId);
                 if (sigAlgId == null)
                 {
 
@@ -1753,7 +1778,8 @@ namespace BralaNix
 
                 // This call takes the key and certificate indexes separately, so they may refer to
                 // different objects on the token.
-                byte[] cardSignature = CardLibraryW.signUsingRSAHSMW(slotIndeks, privKeyIndeks, sertifikaIndeks, digInfoDerEnc);
+                byte[] cardSignature = certKeyAlgId.Equals(ECC_ALGORITHM_ID) ? CardLibraryW.signUsingECCHSMW(slotIndeks, privKeyIndeks, sertifikaIndeks, finalAttrHash)
+                    : CardLibraryW.signUsingRSAHSMW(slotIndeks, privKeyIndeks, sertifikaIndeks, digInfoDerEnc);
                 if (cardSignature == null)
                 {
                     if (writeCons)
@@ -1763,7 +1789,7 @@ namespace BralaNix
                     this.hataDetayNo = 12;
                     return null;
                 }
-                DerOctetString encDigest = new DerOctetString(cardSignature);
+                DerOctetString encDigest = new DerOctetString(certKeyAlgId.Equals(ECC_ALGORITHM_ID) ? getECCFinalValue(cardSignature) : cardSignature);
 
                 Org.BouncyCastle.Asn1.Cms.SignerInfo sinfo = new Org.BouncyCastle.Asn1.Cms.SignerInfo(
                     signerIdtf, digAlgID, signedAttributes, digSigAlgId, encDigest, null);
@@ -2237,15 +2263,14 @@ namespace BralaNix
                         return false;
                     }
 
-                    // A downloaded self-signed root is verified but not added to the list.
-                    // Validation therefore still needs that root loaded through
-                    // eshsSertifikasiYukle.
+                    // A downloaded self-signed root is not one of the loaded roots (findDirectIssuer
+                    // would have found it), so the chain does not reach the store.
                     if (issuerCert.SubjectDN.Equivalent(issuerCert.IssuerDN))
                     { //self signed - kok sertifika
                         try
                         {
                             issuerCert.Verify(issuerCert.GetPublicKey());
-                            return true;
+                            return false;
                         }
                         catch (Exception verif)
                         {
@@ -2264,8 +2289,14 @@ namespace BralaNix
                             Console.WriteLine("issuer cert added to store");
                         }
                         // The recursion moves one level up per downloaded intermediate, and any
-                        // failure along the way makes the whole result false.
-                        return downloadSubRootChainIfNotInStore(issuerCert);
+                        // failure along the way makes the whole result false and takes the
+                        // downloaded certificate out of the store again.
+                        if (downloadSubRootChainIfNotInStore(issuerCert))
+                        {
+                            return true;
+                        }
+                        this.eshsSertifikalari.Remove(issuerCert);
+                        return false;
                     }
                 }
             }
@@ -2285,8 +2316,7 @@ namespace BralaNix
 
         /// <summary>
         /// This overload always passes WHIRLPOOLWithRSA as the key algorithm, so it only ever
-        /// returns RSA signature OIDs. The parallel and detached signers use it, and they only sign
-        /// with the RSA card calls.
+        /// returns RSA signature OIDs.
         /// </summary>
         protected internal static string mapHashObjectIdToSignatureAlgObjectId(string hashObjectId)
         {
@@ -2396,8 +2426,8 @@ namespace BralaNix
         /// <summary>
         /// Re-encodes a raw ECDSA signature as the DER SEQUENCE { INTEGER r, INTEGER s } that CMS
         /// and X.509 expect. The card returns r and s concatenated, with each half the same length.
-        /// For example, a 64-byte input gives r and s of 32 bytes each, a 70-byte result, and a
-        /// sequence length byte of 68.
+        /// For example, a 64-byte input gives r and s of 32 bytes each; each INTEGER then holds at
+        /// most 33 bytes, so the result is at most 72 bytes.
         /// </summary>
         public static byte[] getECCFinalValue(byte[] signatureOutput)
         {
@@ -2408,6 +2438,9 @@ namespace BralaNix
             byte[] bytesS = new byte[signatureOutput.Length / 2];
             Array.Copy(signatureOutput, 0, bytesR, 0, bytesR.Length);
             Array.Copy(signatureOutput, bytesR.Length, bytesS, 0, bytesS.Length);
+            // DER INTEGER: no leading zero bytes, and a leading zero when the high bit is set
+            bytesR = new Org.BouncyCastle.Math.BigInteger(1, bytesR).ToByteArray();
+            bytesS = new Org.BouncyCastle.Math.BigInteger(1, bytesS).ToByteArray();
             // The six extra bytes are the SEQUENCE tag and length plus a tag and a length byte for
             // each INTEGER.
             byte[] finalValue = new byte[bytesR.Length + bytesS.Length + 6];

@@ -696,6 +696,7 @@ namespace BralaNix
             // The chain is cleared first, so it always reflects the latest validation call,
             // whichever certificate that call was for.
             this.sonDogrulamaZincir.Clear();
+            this.certStatusInSlots[slotIndeks][sertifikaIndeks] = 0;
             if (this.altKokleriWebdenIndir)
             {
                 if (!downloadSubRootChainIfNotInStore(cert))
@@ -1287,7 +1288,7 @@ namespace BralaNix
                     // The file is hashed in 10 KB chunks, so large files are never loaded whole. A
                     // missing file returns null before any card access.
                     byte[] buffer = new byte[10 * 1024];
-                    using (FileStream dosya = new FileStream(dosyaAdi, FileMode.Open))
+                    using (FileStream dosya = new FileStream(dosyaAdi, FileMode.Open, FileAccess.Read))
                     {
                         int read = dosya.Read(buffer, 0, buffer.Length);
                         while (read > 0)
@@ -1881,6 +1882,16 @@ namespace BralaNix
         {
             try
             {                
+                if (slotIndeks >= this.slotCount || this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU || this.isSessionOpenOrLogin == null || this.isSessionOpenOrLogin[slotIndeks] != ImzaIslemNesnesi.DURUM_KART_LOGIN_TAMAM)
+                {
+                    hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
+                    return null;
+                }
+                else if (this.certStatusInSlots[slotIndeks][sertifikaIndeks] != 1)
+                {
+                    hataDetayNo = ImzaIslemNesnesi.SERTIFIKA_GECERSIZ;
+                    return null;
+                }
                 // A ContentInfo with null content still declares id-data, which matches the
                 // content-type signed attribute.
                 ContentInfo cinfo = new ContentInfo(this.idData, null);
@@ -3072,7 +3083,7 @@ namespace BralaNix
         /// Turns the card's raw ECDSA output into the DER SEQUENCE { INTEGER r, INTEGER s } that
         /// CMS expects as the signature value. The input is taken as r followed by s, each filling
         /// exactly half the buffer. With an odd length the last byte is dropped, and leading zero
-        /// bytes in r or s are kept as they are.
+        /// bytes in r or s are dropped, as DER asks.
         /// </summary>
         public static byte[] getECCFinalValue(byte[] signatureOutput)
         {

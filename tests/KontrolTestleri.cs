@@ -1,11 +1,15 @@
 using System;
 using System.Collections;
+using System.IO;
+using System.Net;
+using System.Threading.Tasks;
 using KontrolIslemleri;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Asn1.X509.Qualified;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Ocsp;
 using Org.BouncyCastle.X509;
 using SanalEshs;
 using Xunit;
@@ -50,6 +54,12 @@ namespace Security.Tests
             ZincirKontrolSonucu imzaGecersiz = islem.zincirDogrulaVeOlustur(sahteImzali, o.Eshsler);
             Assert.Equal(ZincirKontrolSonucu.ZINCIRDE_IMZA_GECERSIZ, imzaGecersiz.dogrulamaSonucuAl());
             Assert.Contains("imzası doğrulanamadı", imzaGecersiz.dogrulamaSonucMesajiAl());
+
+            // güvenilir kümede aynı isimli, başka anahtarlı bir alt kök önce gelse de zincir kurulur
+            X509Certificate yeniAnahtarliAlt = Kurulum.sertifikaUret(o.Sertifika("alt").SubjectDN, Kurulum.rsaAnahtarUret().Public, o.Sertifika("kok"),
+                new AsymmetricCipherKeyPair(o.Sertifika("kok").GetPublicKey(), o.Anahtar("kok")), DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddYears(5), null);
+            ZincirKontrolSonucu ayniIsimli = islem.zincirDogrulaVeOlustur(o.Sertifika("rsa"), new ArrayList { yeniAnahtarliAlt, o.Sertifika("kok"), o.Sertifika("alt") });
+            Assert.Equal(ZincirKontrolSonucu.ZINCIR_DOGRULAMA_BASARILI, ayniIsimli.dogrulamaSonucuAl());
 
             X509Certificate uzun = altinVerdigi(null, o.Sertifika("alt").NotAfter.AddDays(1));
             ZincirKontrolSonucu sureDisi = islem.zincirDogrulaVeOlustur(uzun, o.Eshsler);
@@ -108,6 +118,40 @@ namespace Security.Tests
             X509Certificate dinlenmeyen = altinVerdigi(g => g.AddExtension(X509Extensions.AuthorityInfoAccess, false,
                 new AuthorityInformationAccess(AccessDescription.IdADOcsp, new GeneralName(GeneralName.UniformResourceIdentifier, "http://127.0.0.1:" + SanalEshsOrtami.bosPort() + "/ocsp"))));
             Assert.Equal(OCSPIslemleri.OCSP_BAGLANTISI_KURULAMADI, ocsp.sertifikaOCSPSorgusuYap(dinlenmeyen, o.Sertifika("alt")));
+            // bağlantı kurulamayınca önceki sorgunun cevabı verilmez
+            Assert.NotNull(ocsp.sertifikaOCSPSorgusuYapTumCevabiVer(o.Sertifika("rsa"), o.Sertifika("alt")));
+            Assert.Null(ocsp.sertifikaOCSPSorgusuYapTumCevabiVer(dinlenmeyen, o.Sertifika("alt")));
+            Assert.Equal(OCSPIslemleri.OCSP_BAGLANTISI_KURULAMADI, ocsp.sonIslemSonucuAl());
+        }
+
+        [Fact]
+        public void K3_SuresiGecmisEskiCevapKabulEdilmez()
+        {
+            string adres = "http://127.0.0.1:" + SanalEshsOrtami.bosPort() + "/";
+            X509Certificate sertifika = altinVerdigi(g => g.AddExtension(X509Extensions.AuthorityInfoAccess, false,
+                new AuthorityInformationAccess(AccessDescription.IdADOcsp, new GeneralName(GeneralName.UniformResourceIdentifier, adres))));
+            DateTime once = DateTime.UtcNow.AddMinutes(-50);
+            BasicOcspRespGenerator uretici = new BasicOcspRespGenerator(o.Sertifika("ocsp").GetPublicKey());
+            uretici.AddResponse(new CertificateID(OCSPIslemleri.SHA_256, o.Sertifika("alt"), sertifika.SerialNumber), CertificateStatus.Good, once, DateTime.UtcNow.AddMinutes(-10), null);
+            byte[] eskiCevap = new OCSPRespGenerator().Generate(OCSPRespGenerator.Successful,
+                uretici.Generate(new Asn1SignatureFactory("SHA256WITHRSA", o.Anahtar("ocsp")), new[] { o.Sertifika("ocsp") }, once)).GetEncoded();
+            HttpListener sunucu = new HttpListener();
+            sunucu.Prefixes.Add(adres);
+            sunucu.Start();
+            try
+            {
+                Task.Run(() =>
+                {
+                    HttpListenerContext istek = sunucu.GetContext();
+                    istek.Request.InputStream.CopyTo(Stream.Null);
+                    istek.Response.OutputStream.Write(eskiCevap, 0, eskiCevap.Length);
+                    istek.Response.Close();
+                });
+                OCSPIslemleri ocsp = new OCSPIslemleri();
+                ocsp.eshsSertifikaListesiYukle(o.Eshsler);
+                Assert.Equal(OCSPIslemleri.OCSP_YANIT_ZAMANI_REFERANS_ZAMAN_ILE_UYUMSUZ, ocsp.sertifikaOCSPSorgusuYap(sertifika, o.Sertifika("alt")));
+            }
+            finally { sunucu.Close(); }
         }
 
         [Fact]

@@ -59,6 +59,9 @@ namespace KontrolIslemleri
         public const string WHIRLPOOL = "1.0.10118.3.0.55";
 
 
+        // sonraki guncelleme zamani olmayan cevabin kabul edilen en buyuk yasi
+        private const int OCSP_CEVAP_AZAMI_YAS_DAKIKA = 5;
+
         private static bool writeCons = false;
 
         /*  *******************************  */
@@ -408,6 +411,7 @@ namespace KontrolIslemleri
         {
             try
             {
+                this.sonBasicResp = null;
                 HttpWebRequest httpReq = (HttpWebRequest)WebRequest.Create(url);
                 httpReq.ContentLength = requestBytes.Length;
                 httpReq.ContentType = "application/ocsp-request";
@@ -612,6 +616,13 @@ namespace KontrolIslemleri
                     if (resp == null)
                     {
                         return OCSP_CEVABI_VERILEN_SERTIFIKA_ICIN_DEGIL;
+                    }
+                    // cevap guncel olmali: sonraki guncelleme zamani gecmis, ya da o yoksa simdi uretilmemis
+                    // (eski bir cevap tekrar gonderilmis) cevap kabul edilmez
+                    DateTime simdi = DateTime.UtcNow;
+                    if (resp.NextUpdate != null ? resp.NextUpdate.Value.CompareTo(simdi) < 0 : resp.ThisUpdate.CompareTo(simdi.AddMinutes(-OCSP_CEVAP_AZAMI_YAS_DAKIKA)) < 0)
+                    {
+                        return OCSP_YANIT_ZAMANI_REFERANS_ZAMAN_ILE_UYUMSUZ;
                     }
                     object status = resp.GetCertStatus();
 

@@ -86,19 +86,31 @@ namespace KontrolIslemleri
         {
             try
             {
+                X509Certificate ilkEslesen = null;
                 for (int i = 0; i < guvenilirSertifikalarKumesi.Count; i++)
                 {
                     X509Certificate issuerSertifikasi = (X509Certificate)guvenilirSertifikalarKumesi[i];
 
-                    // issuerDN subjectDN eşit ise true
+                    // issuerDN subjectDN eşit ise, ayni isimli sertifikalardan anahtari imzayi dogrulayan secilir
                     if (((X509Certificate)issuerSertifikasi).SubjectDN.Equivalent(dogrulanacakSertifika.IssuerDN))
                     {
-                        return issuerSertifikasi;
+                        if (ilkEslesen == null)
+                        {
+                            ilkEslesen = issuerSertifikasi;
+                        }
+                        try
+                        {
+                            dogrulanacakSertifika.Verify(issuerSertifikasi.GetPublicKey());
+                            return issuerSertifikasi;
+                        }
+                        catch (Exception)
+                        {
+                        }
                     }
 
                 }
 
-                return null;
+                return ilkEslesen;
             }
             catch (Exception ex)
             {

@@ -62,7 +62,7 @@ namespace KontrolIslemleri
             {
                 if (dogrulanamayanSertifika != null)
                 {
-                    string subjectIsmi = (string)((dogrulanamayanSertifika.SubjectDN.GetValueList(X509Name.CN))[0]);
+                    string subjectIsmi = dogrulanamayanSertifika.SubjectDN.GetValueList(X509Name.CN).Count > 0 ? (string)((dogrulanamayanSertifika.SubjectDN.GetValueList(X509Name.CN))[0]) : dogrulanamayanSertifika.SubjectDN.ToString();
                     if (dogrulamaSonucu == ZINCIRDE_IMZALAYAN_SERTIFIKA_BULUNAMADI)
                     {
                         return subjectIsmi + " isimli sertifikayi imzalayan sertifika bulunamadı";

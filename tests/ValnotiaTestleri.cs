@@ -152,6 +152,27 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void SistemProxyPortsuzOkunur()
+        {
+            using (Microsoft.Win32.RegistryKey ayar = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings"))
+            {
+                object onceki = ayar.GetValue("ProxyServer");
+                ayar.SetValue("ProxyServer", "proxy.sanal");
+                try
+                {
+                    TextBox adres = new TextBox(), port = new TextBox();
+                    new csProxyIslemler().SistemProxyOku(adres, port);
+                    Assert.Equal("proxy.sanal", adres.Text);
+                    Assert.Equal("", port.Text);
+                }
+                finally
+                {
+                    if (onceki == null) ayar.DeleteValue("ProxyServer"); else ayar.SetValue("ProxyServer", onceki);
+                }
+            }
+        }
+
+        [Fact]
         public void AktivasyonKodKurallari()
         {
             byte[] sertifika = o.Sertifika("rsa").GetEncoded();

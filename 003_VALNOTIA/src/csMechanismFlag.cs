@@ -171,6 +171,16 @@ namespace VALNOTIA
                     sonuc = sonuc + " CKF_DERIVE, CKF_UNWRAP, CKF_GENERATE_KEY_PAIR, CKF_WRAP";
                     break;
             }
+            // eliptik egri bayraklari: ucuncu ve ikinci hane (0x00100000 - 0x02000000)
+            string[] ecBayraklari = { "CKF_EC_F_P", "CKF_EC_F_2M", "CKF_EC_ECPARAMETERS", "CKF_EC_NAMEDCURVE", "CKF_EC_UNCOMPRESS", "CKF_EC_COMPRESS" };
+            int ecBitleri = Convert.ToInt32(sayi.Substring(1, 2), 16);
+            for (int i = 0; i < ecBayraklari.Length; i++)
+            {
+                if ((ecBitleri & (1 << i)) != 0)
+                {
+                    sonuc = sonuc + " " + ecBayraklari[i];
+                }
+            }
 
             switch (karakter[0])
             {
@@ -184,7 +194,7 @@ namespace VALNOTIA
 
             }
 
-            return sonuc.Trim();
+            return string.Join(", ", sonuc.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries));
         }
     }
 }

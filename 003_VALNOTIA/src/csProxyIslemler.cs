@@ -90,8 +90,9 @@ namespace VALNOTIA
 
                 int port = (regNesne.GetValue("ProxyServer")).ToString().LastIndexOf(':');
 
-                string txtPORT = ((regNesne.GetValue("ProxyServer")).ToString().Substring(port + 1));
-                string txtIP = ((regNesne.GetValue("ProxyServer")).ToString().Substring(0, port));
+                // port yazilmamis ise (iki nokta yok) tum deger proxy adresidir
+                string txtPORT = port < 0 ? string.Empty : ((regNesne.GetValue("ProxyServer")).ToString().Substring(port + 1));
+                string txtIP = port < 0 ? (regNesne.GetValue("ProxyServer")).ToString() : ((regNesne.GetValue("ProxyServer")).ToString().Substring(0, port));
 
                 txt_Proxy.Text = txtIP;
                 txt_Port.Text = txtPORT;

@@ -62,6 +62,7 @@ namespace VALNOTIA
                 return;
             }
 
+            ISCardContext sContext = null;
             try
             {
                 bool ok = kontrollerSinObj.InitEnvirKontrolOpenSession(indexDegisken);
@@ -96,15 +97,18 @@ namespace VALNOTIA
                     isTCKimlik = false;
                 }
 
-                ISCardContext sContext = ContextFactory
+                sContext = ContextFactory
                     .Instance
                     .Establish(SCardScope.User);
 
                 String readerName = sContext.GetReaders()
-                    .FirstOrDefault();
+                    .ElementAtOrDefault(indexDegisken);
 
                 if (readerName == null)
                 {
+                    Cursor.Current = Cursors.Default;
+                    MessageBox.Show("Kart okuyucu bulunamadı.", "Uyarı", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    CardLibraryW.closeSessionW(indexDegisken);
                     return;
                 }
 
@@ -130,7 +134,7 @@ namespace VALNOTIA
 
                 responseAPDU = SendAPDU2(sendDataPrev, reader);
 
-                if (responseAPDU.HasData)
+                if (responseAPDU != null && responseAPDU.HasData)
                 {
                     byte[] aldigim = responseAPDU.GetData();
                 }
@@ -138,9 +142,16 @@ namespace VALNOTIA
                 var responseAPDUSelect = SendAPDU2(sendData_, reader);
 
                 byte[] selectResponse = null;
-                if (responseAPDUSelect.HasData)
+                if (responseAPDUSelect != null && responseAPDUSelect.HasData)
                 {
                     selectResponse = responseAPDUSelect.GetData();
+                }
+                if (selectResponse == null)
+                {
+                    Cursor.Current = Cursors.Default;
+                    MessageBox.Show("Kart seri numarası okunamadı.", "Uyarı", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    CardLibraryW.closeSessionW(indexDegisken);
+                    return;
                 }
 
                 string degerLast = BitConverter.ToString(selectResponse).Replace("-", "");
@@ -151,7 +162,6 @@ namespace VALNOTIA
                 reader.EndTransaction(SCardReaderDisposition.Leave);
                 reader.Disconnect(SCardReaderDisposition.Reset);
 
-                clientSerialLast = "A34T85800";
                 wsClient = new VALNOTIA.PALMAWS.SertifikaAktivasyonClient(kontrollerSinObj.bindingAktivBlok, kontrollerSinObj.endPointAktivBlok);
 
 
@@ -188,7 +198,6 @@ namespace VALNOTIA
                     }
                 }
 
-                clientSerialLast = "A34E85800";
                 BigInteger bi = new BigInteger(clientSerialLast, 16);
                 bool activationDeger = csActivationUtils.verifyPUKActivationCode(pukAktivasyonDeger, bi.ToByteArray(), (byte[])certBytesFromPUKSeedAlService);
                 if (!activationDeger)
@@ -221,10 +230,11 @@ namespace VALNOTIA
                 }
 
                 int securityOfficer = CardLibraryW.loginAsSecurityOfficerW(indexDegisken, PukDeger);
+                reader2.Disconnect(SCardReaderDisposition.Leave);
                 if (securityOfficer != 0)
                 {
                     int finalize = CardLibraryW.finalizeW();
-                    int initEnv = CardLibraryW.initEnvironmentW("akisp11.dll");
+                    int initEnv = CardLibraryW.initEnvironmentW(kontrollerSinObj.firmaDLL);
                     int openSess = CardLibraryW.openSessionW(indexDegisken);
                     Cursor.Current = Cursors.Default;
                     MessageBox.Show("Yetkilendirme erişimi başarısız! Hata kodu : " + securityOfficer + Environment.NewLine +"Lütfen TELRIMEX çağrı merkezini bilgilendiriniz.", "Uyarı", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -238,9 +248,18 @@ namespace VALNOTIA
                 groupBox4.Enabled = true;
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                MessageBox.Show("Sunucu bağlantısı veya karta ulaşımda hata", "Uyarı", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                Cursor.Current = Cursors.Default;
+                MessageBox.Show("Sunucu bağlantısı veya karta ulaşımda hata" + Environment.NewLine + ex.Message, "Uyarı", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                CardLibraryW.closeSessionW(indexDegisken);
+            }
+            finally
+            {
+                if (sContext != null)
+                {
+                    sContext.Dispose();
+                }
             }
         }
 
@@ -335,6 +354,13 @@ namespace VALNOTIA
         {
             int logout = CardLibraryW.logoutW(indexDegisken);
             int securityOfficer = CardLibraryW.loginAsSecurityOfficerW(indexDegisken, PukDeger);
+            if (securityOfficer != 0)
+            {
+                // yetkili oturum yok: PIN alanlari SMS kontrolu yeniden yapilana dek kapatilir
+                groupBox1.Enabled = false;
+                groupBox4.Enabled = false;
+                MessageBox.Show("Yetkilendirme erişimi başarısız! Hata kodu : " + securityOfficer + Environment.NewLine + "Lütfen SMS onay kodunu tekrar kontrol ediniz.", "Uyarı", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
         }
 
         public void PINGiristemizle()
@@ -346,7 +372,7 @@ namespace VALNOTIA
         public void kapatVeTekrarAc()
         {
             int finalize = CardLibraryW.finalizeW();
-            int initEnv = CardLibraryW.initEnvironmentW("eTPKCS11.dll");
+            int initEnv = CardLibraryW.initEnvironmentW(kontrollerSinObj.firmaDLL);
             int openSess = CardLibraryW.openSessionW(indexDegisken);
             int login = CardLibraryW.loginW(indexDegisken, txt_YeniPIN.Text.Trim());
         }

@@ -27,8 +27,9 @@ namespace SanalEshs
         public const string NES_IBARESI = "Bu sertifika, 5070 sayılı Elektronik İmza Kanununa göre nitelikli elektronik sertifikadır.";
         public const string KART_ETIKETI = "SANAL KART";
         public const string KART_PIN = "123456";
-        public const string CIP_SERI_NO = "A34E85800";
-        public const string BELGE_SERI_NO = "A34T85800";
+        // kartın okunan seri numarası; program bunu servise gönderir ve tohumu bununla doğrular
+        public const string CIP_SERI_NO = "A35E91026";
+        public const string BELGE_SERI_NO = CIP_SERI_NO;
         public const string TCKN = "10000000146";
 
         static readonly SecureRandom rastgele = new SecureRandom();

@@ -31,7 +31,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void K1_ZincirKokleBaslayarakDogrulanir()
+        public void ZincirKokleBaslayarakDogrulanir()
         {
             ZincirKontrolSonucu sonuc = new SertifikaZincirIslemleri().zincirDogrulaVeOlustur(o.Sertifika("rsa"), o.Eshsler);
             Assert.Equal(ZincirKontrolSonucu.ZINCIR_DOGRULAMA_BASARILI, sonuc.dogrulamaSonucuAl());
@@ -43,7 +43,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void K1_ZincirHatalariSertifikaAdiylaBildirilir()
+        public void ZincirHatalariSertifikaAdiylaBildirilir()
         {
             SertifikaZincirIslemleri islem = new SertifikaZincirIslemleri();
             ZincirKontrolSonucu imzalayanYok = islem.zincirDogrulaVeOlustur(o.Sertifika("rsa"), new ArrayList { o.Sertifika("kok") });
@@ -68,7 +68,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void K2_CrlSertifikadakiAdrestenKontrolEdilir()
+        public void CrlSertifikadakiAdrestenKontrolEdilir()
         {
             CRLIslemleri crl = new CRLIslemleri();
             Assert.Equal(CRLIslemleri.CRL_KONTROLUNE_GORE_SERTIFIKA_GECERLI, crl.sertifikaCrlKontroluYap(o.Sertifika("rsa"), o.Sertifika("alt")));
@@ -77,7 +77,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void K2_VerilenCrlHatalari()
+        public void VerilenCrlHatalari()
         {
             CRLIslemleri crl = new CRLIslemleri();
             X509Certificate alt = o.Sertifika("alt");
@@ -98,7 +98,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void K3_OcspSorgusuSertifikadakiAdreseYapilir()
+        public void OcspSorgusuSertifikadakiAdreseYapilir()
         {
             OCSPIslemleri ocsp = new OCSPIslemleri();
             ocsp.eshsSertifikaListesiYukle(o.Eshsler);
@@ -107,7 +107,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void K3_OcspBilinmeyenAdressizVeBaglantisiz()
+        public void OcspBilinmeyenAdressizVeBaglantisiz()
         {
             OCSPIslemleri ocsp = new OCSPIslemleri();
             ocsp.eshsSertifikaListesiYukle(o.Eshsler);
@@ -125,7 +125,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void K3_SuresiGecmisEskiCevapKabulEdilmez()
+        public void SuresiGecmisEskiCevapKabulEdilmez()
         {
             string adres = "http://127.0.0.1:" + SanalEshsOrtami.bosPort() + "/";
             X509Certificate sertifika = altinVerdigi(g => g.AddExtension(X509Extensions.AuthorityInfoAccess, false,
@@ -155,7 +155,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void K3_VerilenCevapReferansZamanaGoreKontrolEdilir()
+        public void VerilenCevapReferansZamanaGoreKontrolEdilir()
         {
             OCSPIslemleri ocsp = new OCSPIslemleri();
             ocsp.eshsSertifikaListesiYukle(o.Eshsler);
@@ -166,7 +166,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void K4_NesSertifikasiIcerikKontrollerindenGecer()
+        public void NesSertifikasiIcerikKontrollerindenGecer()
         {
             SertifikaIcerikKontrolleri icerik = new SertifikaIcerikKontrolleri();
             X509Certificate nes = o.Sertifika("ec");
@@ -178,7 +178,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void K4_EksikIcerikHerKontroldeAyriBildirilir()
+        public void EksikIcerikHerKontroldeAyriBildirilir()
         {
             SertifikaIcerikKontrolleri icerik = new SertifikaIcerikKontrolleri();
             X509Certificate bos = altinVerdigi(null);

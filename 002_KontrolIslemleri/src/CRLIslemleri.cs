@@ -34,7 +34,6 @@ namespace KontrolIslemleri
         private System.Exception sonException;
         private byte[] sonCrlByteDizisi;
         private Org.BouncyCastle.X509.X509CrlEntry sonRevokedCrlEntry;
-        private int SERTIFIKA_GECERLI;
 
         public CRLIslemleri()
         {
@@ -140,7 +139,7 @@ namespace KontrolIslemleri
             try
             {
                 X509CrlParser crlPars = new X509CrlParser();
-                X509Crl crl = (X509Crl)crlPars.ReadCrl(crlBytes);
+                X509Crl crl = crlPars.ReadCrl(crlBytes);
                 if (crl == null)
                 {
                     return CRL_DOSYA_YAPISI_BOZUK;
@@ -193,7 +192,7 @@ namespace KontrolIslemleri
             try
             {
                 //Get DER encoded CRL Distribution points extension
-                Asn1OctetString crldpExt = certificate.GetExtensionValue(new DerObjectIdentifier(X509Extensions.CrlDistributionPoints.Id));
+                Asn1OctetString crldpExt = certificate.GetExtensionValue(X509Extensions.CrlDistributionPoints);
 
                 if (crldpExt == null)
                     return null;
@@ -208,39 +207,37 @@ namespace KontrolIslemleri
                 {
                     string adr = points[i].DistributionPointName.Name.ToString();
                     int indx = adr.IndexOf("http");
-                    string adr2 = "";
-                    int uzunluk;
-                    int uzunluks;
+                    string crlAdresi = "";
+                    int boslukIndeksi;
                     if (indx != -1)
                     {
-                        uzunluk = adr.IndexOf(" ", indx);
-                        if (uzunluk != -1)
+                        boslukIndeksi = adr.IndexOf(" ", indx);
+                        if (boslukIndeksi != -1)
                         {
-                            adr2 = adr.Substring(indx, uzunluk - indx);
+                            crlAdresi = adr.Substring(indx, boslukIndeksi - indx);
                         }
                         else
                         {
-                            uzunluks = adr.Length;
-                            adr2 = adr.Substring(indx, uzunluks - indx);
+                            crlAdresi = adr.Substring(indx, adr.Length - indx);
                         }
 
                     }
-                    int ind3 = -1;
-                    for (int j = adr2.Length - 1; j >= 0; j--)
+                    int yazdirilamayanSonekIndeksi = -1;
+                    for (int j = crlAdresi.Length - 1; j >= 0; j--)
                     {
-                        if (adr2[j] >= 0x0021 && adr2[j] <= 0x007E)
+                        if (crlAdresi[j] >= 0x0021 && crlAdresi[j] <= 0x007E)
                             break;
-                        ind3 = j;
+                        yazdirilamayanSonekIndeksi = j;
 
                     }
-                    if (ind3 != -1)
+                    if (yazdirilamayanSonekIndeksi != -1)
                     {
-                        adr2 = adr2.Substring(0, ind3);
+                        crlAdresi = crlAdresi.Substring(0, yazdirilamayanSonekIndeksi);
 
                     }
-                    if (!adr2.Equals(""))
+                    if (!crlAdresi.Equals(""))
                     {
-                        return adr2;
+                        return crlAdresi;
                     }
                 }
                 return null;

@@ -10,7 +10,7 @@ namespace KontrolIslemleri
         {
             try
             {
-                Asn1OctetString aiaExt = certificate.GetExtensionValue(new DerObjectIdentifier(X509Extensions.AuthorityInfoAccess.Id));
+                Asn1OctetString aiaExt = certificate.GetExtensionValue(X509Extensions.AuthorityInfoAccess);
 
                 if (aiaExt == null)
                     return null;

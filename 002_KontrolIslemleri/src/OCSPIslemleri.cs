@@ -170,7 +170,7 @@ namespace KontrolIslemleri
                 if (ocspAdres == null)
                 {
                     //ocsp server sertifikada bulunamadi
-                    return OCSP_ADRESI_BULUNAMADI; ;
+                    return OCSP_ADRESI_BULUNAMADI;
                 }
                 if (OCSPIslemleri.writeCons)
                 {
@@ -224,7 +224,7 @@ namespace KontrolIslemleri
                 if (ocspAdres == null)
                 {
 
-                    return OCSP_ADRESI_BULUNAMADI; ;
+                    return OCSP_ADRESI_BULUNAMADI;
                 }
                 if (OCSPIslemleri.writeCons)
                 {
@@ -535,8 +535,8 @@ namespace KontrolIslemleri
                     //cevap dogrulama serifikasini dogrula
                     SertifikaZincirIslemleri sertIslemleri = new SertifikaZincirIslemleri();
                     ZincirKontrolSonucu sonuc = sertIslemleri.zincirDogrulaVeOlustur(signerCertificate, this.kokler);
-                    Org.BouncyCastle.X509.X509Certificate root = null;
-                    if (sonuc.dogrulamaSonucuAl() != 0)
+                    Org.BouncyCastle.X509.X509Certificate issuerSertifikasi = null;
+                    if (sonuc.dogrulamaSonucuAl() != ZincirKontrolSonucu.ZINCIR_DOGRULAMA_BASARILI)
                     {
                         sonZincirKontrolSonucu = sonuc;
                         return OCSP_YANIT_DOGRULAMA_SERTIFIKASI_DOGRULANAMADI;
@@ -545,7 +545,7 @@ namespace KontrolIslemleri
                     else
                     {
                         ArrayList zincir = sonuc.kokleBaslayanZincirAl();
-                        root = (Org.BouncyCastle.X509.X509Certificate) zincir[zincir.Count-2];
+                        issuerSertifikasi = (Org.BouncyCastle.X509.X509Certificate) zincir[zincir.Count-2];
                     }
 
                     // cevap dogrulama sertifikasini ic verisini test et
@@ -567,11 +567,11 @@ namespace KontrolIslemleri
                     }
 
                     //cevap dogrulama sertifikasini kendi icinde crl kontrolü var mı
-                    if (signerCertificate.GetExtensionValue(new DerObjectIdentifier(Org.BouncyCastle.Asn1.Ocsp.OcspObjectIdentifiers.PkixOcspNocheck.Id)) == null && this.onlineCheckStatusofResponderCert == true)
+                    if (signerCertificate.GetExtensionValue(Org.BouncyCastle.Asn1.Ocsp.OcspObjectIdentifiers.PkixOcspNocheck) == null && this.onlineCheckStatusofResponderCert == true)
                     {
                         // idea nocheck=> no crl check so that response sign is not cont(flood attacks)=(online crl check).offlinecrlcheck is also possible if we send all crls as extension in response
                         CRLIslemleri crlIslem1 = new CRLIslemleri();
-                        int crlKontrolSonuc1 = crlIslem1.sertifikaCrlKontroluYap(signerCertificate, root);
+                        int crlKontrolSonuc1 = crlIslem1.sertifikaCrlKontroluYap(signerCertificate, issuerSertifikasi);
                         if (crlKontrolSonuc1 == CRLIslemleri.CRL_KONTROLUNE_GORE_SERTIFIKA_GECERLI)
                         {
 
@@ -738,7 +738,7 @@ namespace KontrolIslemleri
                     SertifikaZincirIslemleri sertIslemleri = new SertifikaZincirIslemleri();
                     ZincirKontrolSonucu sonuc = sertIslemleri.zincirDogrulaVeOlustur(signerCertificate, this.kokler);
                     Org.BouncyCastle.X509.X509Certificate root = null;
-                    if (sonuc.dogrulamaSonucuAl() != 0)
+                    if (sonuc.dogrulamaSonucuAl() != ZincirKontrolSonucu.ZINCIR_DOGRULAMA_BASARILI)
                     {
                         this.sonZincirKontrolSonucu = sonuc;
                         return OCSP_YANIT_DOGRULAMA_SERTIFIKASI_DOGRULANAMADI;
@@ -778,7 +778,7 @@ namespace KontrolIslemleri
 
 
                     //cevap dogrulama sertifikasini kendi icinde crl kontrolü var mı
-                    if (signerCertificate.GetExtensionValue(new DerObjectIdentifier(Org.BouncyCastle.Asn1.Ocsp.OcspObjectIdentifiers.PkixOcspNocheck.Id)) == null)
+                    if (signerCertificate.GetExtensionValue(Org.BouncyCastle.Asn1.Ocsp.OcspObjectIdentifiers.PkixOcspNocheck) == null)
                     {
                         // idea nocheck=> no crl check so that response sign is not cont(flood attacks)=(online crl check).offlinecrlcheck is also possible if we send all crls as extension in response
                         if (this.onlineCheckStatusofResponderCert)

@@ -1,6 +1,7 @@
 using System;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Asn1.X509.Qualified;
 using Org.BouncyCastle.X509;
 
 namespace KontrolIslemleri
@@ -173,7 +174,7 @@ namespace KontrolIslemleri
         {
             try
             {
-                Asn1OctetString qcExtValueData = kontrolEdilenSertifika.GetExtensionValue(new DerObjectIdentifier("1.3.6.1.5.5.7.1.3"));
+                Asn1OctetString qcExtValueData = kontrolEdilenSertifika.GetExtensionValue(X509Extensions.QCStatements);
                 if (qcExtValueData == null)
                 {
                     return NITELIKLI_DEGIL_QC_UZANTI_EKSIK;
@@ -181,11 +182,11 @@ namespace KontrolIslemleri
 
                 Asn1Sequence qcDerSeq = (Asn1Sequence)new Asn1InputStream(qcExtValueData.GetOctets()).ReadObject();
                 bool etsiVar = false;
-                Org.BouncyCastle.Asn1.X509.Qualified.QCStatement btkIfadesi = null;
+                QCStatement btkIfadesi = null;
                 for (int i = 0; i < qcDerSeq.Count; ++i)
                 {
-                    Org.BouncyCastle.Asn1.X509.Qualified.QCStatement ifade = Org.BouncyCastle.Asn1.X509.Qualified.QCStatement.GetInstance(qcDerSeq[i]);
-                    if (ifade.StatementId.Id.Equals("0.4.0.1862.1.1"))
+                    QCStatement ifade = QCStatement.GetInstance(qcDerSeq[i]);
+                    if (ifade.StatementId.Equals(EtsiQCObjectIdentifiers.IdEtsiQcsQcCompliance))
                     {
                         etsiVar = true;
                     }

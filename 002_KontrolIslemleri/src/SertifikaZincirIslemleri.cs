@@ -92,7 +92,7 @@ namespace KontrolIslemleri
                     X509Certificate issuerSertifikasi = (X509Certificate)guvenilirSertifikalarKumesi[i];
 
                     // issuerDN subjectDN eşit ise, ayni isimli sertifikalardan anahtari imzayi dogrulayan secilir
-                    if (((X509Certificate)issuerSertifikasi).SubjectDN.Equivalent(dogrulanacakSertifika.IssuerDN))
+                    if (issuerSertifikasi.SubjectDN.Equivalent(dogrulanacakSertifika.IssuerDN))
                     {
                         if (ilkEslesen == null)
                         {

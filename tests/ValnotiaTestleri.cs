@@ -62,7 +62,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void V1_SurumServisIleKarsilastirilir()
+        public void SurumServisIleKarsilastirilir()
         {
             Assert.True(new csUpdater(kontroller).surumGuncelmi());
             string baskaAdres = "http://127.0.0.1:" + SanalEshsOrtami.bosPort();
@@ -77,7 +77,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void V2_SmsKoduIleYetkiliGirisYapilirPinAlanlariAcilir()
+        public void SmsKoduIleYetkiliGirisYapilirPinAlanlariAcilir()
         {
             List<string> metinler;
             frmBlokajKaldirTCKimlikKarti form = smsKontrolu(kart["smsKodu"], out metinler);
@@ -88,7 +88,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void V2_SmsKoduHatalari()
+        public void SmsKoduHatalari()
         {
             List<string> metinler;
             frmBlokajKaldirTCKimlikKarti form = smsKontrolu("", out metinler);
@@ -101,7 +101,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void V3_YeniPinBelirlenirKartYeniPinleAcilir()
+        public void YeniPinBelirlenirKartYeniPinleAcilir()
         {
             List<string> metinler;
             frmBlokajKaldirTCKimlikKarti form = smsKontrolu(kart["smsKodu"], out metinler);
@@ -132,7 +132,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void V3_PinKurallari()
+        public void PinKurallari()
         {
             List<string> metinler;
             frmBlokajKaldirTCKimlikKarti form = smsKontrolu(kart["smsKodu"], out metinler);

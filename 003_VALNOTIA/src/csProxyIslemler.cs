@@ -154,11 +154,11 @@ namespace VALNOTIA
                     if (kullaniciAdSifre != null)
                     {
                         int ks = kullaniciAdSifre.LastIndexOf(':');
-                        string ksIP = kullaniciAdSifre.Remove(ks);
-                        string ksPORT = kullaniciAdSifre.Substring(ks + 1);
+                        string kullaniciAdi = kullaniciAdSifre.Remove(ks);
+                        string sifre = kullaniciAdSifre.Substring(ks + 1);
 
-                        txt_KullaniciAdi.Text = ksIP;
-                        txt_Sifre.Text = ksPORT;
+                        txt_KullaniciAdi.Text = kullaniciAdi;
+                        txt_Sifre.Text = sifre;
                     }
 
                 }
@@ -174,7 +174,7 @@ namespace VALNOTIA
 
             if (dizi.Length == 0)
             {
-                sYaz.WriteLine(rdbtn.Name.ToString());
+                sYaz.WriteLine(rdbtn.Name);
             }
             else
             {
@@ -194,7 +194,7 @@ namespace VALNOTIA
 
                 for (int i = 0; i < dizi.Length; i++)
                 {
-                    sYaz.WriteLine(dizi[i].ToString());
+                    sYaz.WriteLine(dizi[i]);
                 }
             }
 

@@ -18,9 +18,9 @@ namespace VALNOTIA
             {
 
                 VALNOTIA.PALMAWS.SertifikaAktivasyonClient client = new VALNOTIA.PALMAWS.SertifikaAktivasyonClient(kontrollerSinObj.bindingAktivBlok, kontrollerSinObj.endPointAktivBlok);
-                VALNOTIA.PALMAWS.platanResponse sTAyarliRes = client.guncelValnotiaVersiyonuAl();
+                VALNOTIA.PALMAWS.platanResponse surumCevabi = client.guncelValnotiaVersiyonuAl();
 
-                if (sTAyarliRes.strVal == kontrollerSinObj.surumNo)
+                if (surumCevabi.strVal == kontrollerSinObj.surumNo)
                 {
                     return true;
                 }
@@ -74,7 +74,7 @@ namespace VALNOTIA
             catch (Exception hata)
             {
 
-                MessageBox.Show(hata.Message.ToString());
+                MessageBox.Show(hata.Message);
             }
         }
     }

@@ -1,4 +1,5 @@
 using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.X509;
 using VALNOTIA.PALMAWS;
@@ -74,14 +75,14 @@ namespace VALNOTIA
                     return;
                 }
                 bool isTCKimlik = false;
-                int readAllCertVal = CardLibraryW.readAllCertificatesW(indexDegisken);    //Sertifikalari oku
+                CardLibraryW.readAllCertificatesW(indexDegisken);    //Sertifikalari oku
 
                 byte[] bytesOnSertifika = CardLibraryW.getCertificateW(0);
                 if (bytesOnSertifika != null)
                 {
                     X509CertificateParser parser = new X509CertificateParser();
                     certON = parser.ReadCertificate(bytesOnSertifika);
-                    IList values = certON.SubjectDN.GetValueList(new DerObjectIdentifier("2.5.4.5"));
+                    IList values = certON.SubjectDN.GetValueList(X509Name.SerialNumber);
                     if (values == null || values.Count == 0)
                     {
                         isTCKimlik = false;
@@ -117,27 +118,14 @@ namespace VALNOTIA
                 //HardCode ayar cevap
                 byte[] receiveDataPrev = { 0x00, 0xA4, 0x00, 0x00, 0x02, 0x3D, 0x01, 0x00 };
 
-                //Gonderilecek ve alinacak datalar icin dizi olusturuluyor
-                byte[] rBuffer = new byte[256];
+                //Gonderilecek data icin dizi olusturuluyor
                 byte[] sendData_ = { 0x00, 0xB0, 0x00, 0x00, 0x00 };
-                byte[] receiveData_ = new byte[256];
 
-                SCardReader reader;
-                SCardError sc;
-                bool isConnected;
-                ResponseApdu responseAPDU;
-                reader = new SCardReader(sContext);
-                
+                SCardReader reader = new SCardReader(sContext);
 
-                sc = reader.Connect(readerName, SCardShareMode.Shared, SCardProtocol.Any);
-                isConnected = reader.IsConnected;
+                reader.Connect(readerName, SCardShareMode.Shared, SCardProtocol.Any);
 
-                responseAPDU = SendAPDU2(sendDataPrev, reader);
-
-                if (responseAPDU != null && responseAPDU.HasData)
-                {
-                    byte[] aldigim = responseAPDU.GetData();
-                }
+                SendAPDU2(sendDataPrev, reader);
 
                 var responseAPDUSelect = SendAPDU2(sendData_, reader);
 
@@ -154,9 +142,9 @@ namespace VALNOTIA
                     return;
                 }
 
-                string degerLast = BitConverter.ToString(selectResponse).Replace("-", "");
-                string deger2Last = degerLast.Substring(8, 18);
-                string clientSerialLast = ConvertHex(deger2Last);
+                string dosyaHex = BitConverter.ToString(selectResponse).Replace("-", "");
+                string kartSeriNoHex = dosyaHex.Substring(8, 18);
+                string kartSeriNo = ConvertHex(kartSeriNoHex);
 
 
                 reader.EndTransaction(SCardReaderDisposition.Leave);
@@ -167,7 +155,7 @@ namespace VALNOTIA
 
                 if (isTCKimlik)
                 {
-                    VALNOTIA.PALMAWS.platanResponse wsResponse = wsClient.pukSeedAl(kontrollerSinObj.ValnotiaWsKullaniciAdi, kontrollerSinObj.ValnotiaWsParola, tcON, "-", clientSerialLast, txt_SMSKontrolKodu.Text.Trim());
+                    VALNOTIA.PALMAWS.platanResponse wsResponse = wsClient.pukSeedAl(kontrollerSinObj.ValnotiaWsKullaniciAdi, kontrollerSinObj.ValnotiaWsParola, tcON, "-", kartSeriNo, txt_SMSKontrolKodu.Text.Trim());
                     if (wsResponse.exVal != null)
                     {
                         Cursor.Current = Cursors.Default;
@@ -183,7 +171,7 @@ namespace VALNOTIA
                 }
                 else
                 {
-                    VALNOTIA.PALMAWS.platanResponse wsResponse = wsClient.pukSeedAl(kontrollerSinObj.ValnotiaWsKullaniciAdi, kontrollerSinObj.ValnotiaWsParola, "-", "-", clientSerialLast, txt_SMSKontrolKodu.Text.Trim());
+                    VALNOTIA.PALMAWS.platanResponse wsResponse = wsClient.pukSeedAl(kontrollerSinObj.ValnotiaWsKullaniciAdi, kontrollerSinObj.ValnotiaWsParola, "-", "-", kartSeriNo, txt_SMSKontrolKodu.Text.Trim());
                     if (wsResponse.exVal != null)
                     {
                         Cursor.Current = Cursors.Default;
@@ -198,8 +186,8 @@ namespace VALNOTIA
                     }
                 }
 
-                BigInteger bi = new BigInteger(clientSerialLast, 16);
-                bool activationDeger = csActivationUtils.verifyPUKActivationCode(pukAktivasyonDeger, bi.ToByteArray(), (byte[])certBytesFromPUKSeedAlService);
+                BigInteger bi = new BigInteger(kartSeriNo, 16);
+                bool activationDeger = csActivationUtils.verifyPUKActivationCode(pukAktivasyonDeger, bi.ToByteArray(), certBytesFromPUKSeedAlService);
                 if (!activationDeger)
                 {
                     Cursor.Current = Cursors.Default;
@@ -208,21 +196,16 @@ namespace VALNOTIA
                     return;
                 }
 
-                PukDeger = csActivationUtils.computePUKFromActivationCode(pukAktivasyonDeger, (byte[])certBytesFromPUKSeedAlService);
-                if (kontrollerSinObj.firmaDLL.Equals("eTPKCS11.dll"))
+                PukDeger = csActivationUtils.computePUKFromActivationCode(pukAktivasyonDeger, certBytesFromPUKSeedAlService);
+                if (kontrollerSinObj.firmaDLL.Equals(Sabitler.GEMALTO))
                 {
                     PukDeger = "000000000000000000" + PukDeger;
                 }
 
-                SCardReader reader2;
-                SCardError sc2;
-                bool isConnected2;
-                ResponseApdu responseAPDU2;
-                reader2 = new SCardReader(sContext);
+                SCardReader reader2 = new SCardReader(sContext);
 
-                sc2 = reader2.Connect(readerName, SCardShareMode.Shared, SCardProtocol.Any);
-                isConnected2 = reader2.IsConnected;
-                responseAPDU2 = SendAPDU2(receiveDataPrev, reader2);
+                reader2.Connect(readerName, SCardShareMode.Shared, SCardProtocol.Any);
+                ResponseApdu responseAPDU2 = SendAPDU2(receiveDataPrev, reader2);
 
                 if (responseAPDU2.HasData)
                 {
@@ -233,9 +216,9 @@ namespace VALNOTIA
                 reader2.Disconnect(SCardReaderDisposition.Leave);
                 if (securityOfficer != 0)
                 {
-                    int finalize = CardLibraryW.finalizeW();
-                    int initEnv = CardLibraryW.initEnvironmentW(kontrollerSinObj.firmaDLL);
-                    int openSess = CardLibraryW.openSessionW(indexDegisken);
+                    CardLibraryW.finalizeW();
+                    CardLibraryW.initEnvironmentW(kontrollerSinObj.firmaDLL);
+                    CardLibraryW.openSessionW(indexDegisken);
                     Cursor.Current = Cursors.Default;
                     MessageBox.Show("Yetkilendirme erişimi başarısız! Hata kodu : " + securityOfficer + Environment.NewLine +"Lütfen TELRIMEX çağrı merkezini bilgilendiriniz.", "Uyarı", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
@@ -330,8 +313,8 @@ namespace VALNOTIA
                 return;
             }
             MessageBox.Show("Blokaj kaldırılarak yeni PIN belirlenmiştir.", "Bilgi", MessageBoxButtons.OK, MessageBoxIcon.Information);
-            int log = CardLibraryW.logoutW(indexDegisken);
-            int closeSession = CardLibraryW.closeSessionW(indexDegisken);
+            CardLibraryW.logoutW(indexDegisken);
+            CardLibraryW.closeSessionW(indexDegisken);
             Close();
         }
 
@@ -352,7 +335,7 @@ namespace VALNOTIA
 
         public void tekrarLoginAsSecurityOfficer()
         {
-            int logout = CardLibraryW.logoutW(indexDegisken);
+            CardLibraryW.logoutW(indexDegisken);
             int securityOfficer = CardLibraryW.loginAsSecurityOfficerW(indexDegisken, PukDeger);
             if (securityOfficer != 0)
             {
@@ -371,17 +354,15 @@ namespace VALNOTIA
 
         public void kapatVeTekrarAc()
         {
-            int finalize = CardLibraryW.finalizeW();
-            int initEnv = CardLibraryW.initEnvironmentW(kontrollerSinObj.firmaDLL);
-            int openSess = CardLibraryW.openSessionW(indexDegisken);
-            int login = CardLibraryW.loginW(indexDegisken, txt_YeniPIN.Text.Trim());
+            CardLibraryW.finalizeW();
+            CardLibraryW.initEnvironmentW(kontrollerSinObj.firmaDLL);
+            CardLibraryW.openSessionW(indexDegisken);
+            CardLibraryW.loginW(indexDegisken, txt_YeniPIN.Text.Trim());
         }
 
         public ResponseApdu SendAPDU(ICardReader reader, byte[] sendData, byte[] receiveData)
         {
-            SCardPCI pioRecvPci = new SCardPCI(); //For T=0 or T=1, use g_rgSCardT0Pci or g_rgSCardT1Pci
-            IntPtr DefaultNVT = SCardPCI.GetPci(reader.Protocol);
-            int response = reader.Transmit(sendData, receiveData);
+            reader.Transmit(sendData, receiveData);
             return new ResponseApdu(receiveData, IsoCase.Case1, reader.Protocol);
         }
 
@@ -406,8 +387,7 @@ namespace VALNOTIA
                 StringBuilder sb = new StringBuilder();
                 for (int i = 0; i < hexString.Length; i += 2)
                 {
-                    String str = hexString.Substring(i, 2);
-                    sb.Append((char)Convert.ToChar(int.Parse(hexString.Substring(i, 2), System.Globalization.NumberStyles.HexNumber)));
+                    sb.Append(Convert.ToChar(int.Parse(hexString.Substring(i, 2), System.Globalization.NumberStyles.HexNumber)));
                 }
                 return sb.ToString();
             }

@@ -60,7 +60,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void B1_KutuphaneYuklenirSlotlarOkunur()
+        public void KutuphaneYuklenirSlotlarOkunur()
         {
             Assert.Equal(TAMAM, imza.akilliKartFirmaKutuphanesiYukle("akisp11.dll"));
             Assert.Equal(1, imza.slotSayisiAl());
@@ -71,7 +71,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void B2_OturumAcilirSertifikalarOkunur()
+        public void OturumAcilirSertifikalarOkunur()
         {
             imza.akilliKartFirmaKutuphanesiYukle("akisp11.dll");
             Assert.Equal(TAMAM, imza.akilliKartOturumuAc(0));
@@ -84,7 +84,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void B3_EshsKokleriUcBicimdeYuklenir()
+        public void EshsKokleriUcBicimdeYuklenir()
         {
             string base64 = Path.Combine(o.Klasor, "kok.b64");
             File.WriteAllText(base64, Convert.ToBase64String(o.Sertifika("kok").GetEncoded()));
@@ -96,7 +96,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void B4_EksikAltKokIndirilirYanlisiReddedilir()
+        public void EksikAltKokIndirilirYanlisiReddedilir()
         {
             imza.akilliKartFirmaKutuphanesiYukle("akisp11.dll");
             imza.akilliKartOturumuAc(0);
@@ -113,7 +113,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void B5_EshsZinciriOcspYoksaCrlIleKontrolEdilir()
+        public void EshsZinciriOcspYoksaCrlIleKontrolEdilir()
         {
             hazir();
             Assert.Equal(ImzaIslemNesnesi.ESHS_ZINCIRI_DOGRULANDI, imza.eshsZinciriGecerlilikKontroluYap());
@@ -121,7 +121,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void B6_PinGirisiVeCikisi()
+        public void PinGirisiVeCikisi()
         {
             imza.akilliKartFirmaKutuphanesiYukle("akisp11.dll");
             imza.akilliKartOturumuAc(0);
@@ -133,7 +133,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void B7_OzetAlgoritmasiVeIcerikAdiImzayaYansir()
+        public void OzetAlgoritmasiVeIcerikAdiImzayaYansir()
         {
             hazir();
             Assert.Equal(ImzaIslemNesnesi.ISLEM_YAPILIRKEN_HATA_OLUSTU, imza.imzaOzetAlgoritmasiBelirle(ImzaIslemNesnesi.SHA_1));
@@ -147,7 +147,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void B8_BasitImzaRsaVeEcc()
+        public void BasitImzaRsaVeEcc()
         {
             hazir();
             byte[] ozet = DigestUtilities.CalculateDigest("SHA-256", veri);
@@ -166,7 +166,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void B9_KapsayanCadesImzasi()
+        public void KapsayanCadesImzasi()
         {
             hazir();
             CmsSignedData cms = new CmsSignedData(imza.imzaOlustur(0, 0, veri));
@@ -175,7 +175,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void B10_SeriImzaHerSeviyedeDogrulanir()
+        public void SeriImzaHerSeviyedeDogrulanir()
         {
             hazir();
             byte[] ilk = imza.imzaOlustur(0, 0, veri);
@@ -193,7 +193,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void B11_ParalelImzaIkiImzaciylaDogrulanir()
+        public void ParalelImzaIkiImzaciylaDogrulanir()
         {
             hazir();
             CmsSignedData cms = new CmsSignedData(imza.paralelImzaOlustur(0, 1, imza.imzaOlustur(0, 0, veri)));
@@ -205,7 +205,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void B12_AyrikImzaVeriDosyaVeHazirOzet()
+        public void AyrikImzaVeriDosyaVeHazirOzet()
         {
             hazir();
             string dosya = Path.Combine(o.Klasor, "belge.bin");
@@ -229,7 +229,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void B13_DisaridaImzalananOzetBirlestirilir()
+        public void DisaridaImzalananOzetBirlestirilir()
         {
             hazir();
             byte[] sertifika = o.Sertifika("rsa").GetEncoded();
@@ -244,7 +244,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void B14_RsaIleSifrelenenVeriCozulur()
+        public void RsaIleSifrelenenVeriCozulur()
         {
             hazir();
             Pkcs1Encoding sifreleyici = new Pkcs1Encoding(new RsaEngine());
@@ -254,7 +254,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void B15_KarttakiSertifikaOcspVeCrl()
+        public void KarttakiSertifikaOcspVeCrl()
         {
             Assert.Equal(ImzaIslemNesnesi.ISLEM_SIRASI_UYGUN_DEGIL, imza.akilliKarttakiSertifikaOCSPSorgusuYap(0, 0));
             hazir();
@@ -263,7 +263,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void B16_KarttakiSertifikaIcerikKontrolleri()
+        public void KarttakiSertifikaIcerikKontrolleri()
         {
             hazir();
             Assert.Equal(ImzaIslemNesnesi.NITELIKLI, imza.akilliKarttakiSertifikaNitelikKontroluYap(0, 0));
@@ -274,7 +274,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void B17_SertifikaBilgileriOkunur()
+        public void SertifikaBilgileriOkunur()
         {
             SertifikaBilgiNesnesi bilgi = new SertifikaBilgiNesnesi(o.Sertifika("rsa").GetEncoded());
             Assert.Equal("Sanal Kisi RSA", bilgi.sertifikaSahibiIsimAl());

@@ -32,40 +32,40 @@ namespace BralaNix
         /// </summary>
         public const int ISLEM_YAPILIRKEN_HATA_OLUSTU_HATA_DETAY_NO_AL = -2;
         public const int PIN_HATALI = 14;
-        public const int PIN_BLOKE = 0x11;
+        public const int PIN_BLOKE = 17;
         public const int PIN_GIRISI_KALAN_HAK_SAYISI_BILGISI_SAGLANMIYOR = -1;
         public const int SERTIFIKA_GECERLI = 30;
-        public const int SERTIFIKA_GECERSIZ = 0x1f;
-        public const int SERTIFIKA_GECERLILIK_BASLAMAMIS = 0x20;
-        public const int SERTIFIKA_GECERLILIK_SONA_ERMIS = 0x21;
+        public const int SERTIFIKA_GECERSIZ = 31;
+        public const int SERTIFIKA_GECERLILIK_BASLAMAMIS = 32;
+        public const int SERTIFIKA_GECERLILIK_SONA_ERMIS = 33;
         public const short OCSP_ADRESI_BULUNAMADI = 60;
-        public const short OCSP_BAGLANTISI_KURULAMADI = 0x3d;
-        public const short OCSP_YANIT_GECERSIZ = 0x3e;
-        public const short OCSP_YANIT_DOGRULAMA_SERTIFIKASI_BULUNAMADI = 0x3f;
-        public const short OCSP_YANIT_DOGRULAMA_ISLEMINDE_HATA = 0x40;
-        public const short OCSP_YANIT_BILINMEYEN_IMZA_ALGORITMASI = 0x41;
-        public const short OCSP_SERTIFIKA_GECERLI = 0x42;
-        public const short OCSP_SERTIFIKA_IPTAL_EDILMIS = 0x43;
-        public const short OCSP_SERTIFIKA_BILINMIYOR = 0x44;
-        public const short OCSP_KONTROLU_YAPILAMAZ_ESHS_SERTIFIKASI_BULUNAMADI = 0x45;
-        public const short OCSP_YANIT_DOGRULAMA_SERTIFIKASI_DOGRULANAMADI = 0x83;
-        public const short OCSP_SORGU_YAPISI_OLUSTURULAMADI = 0x84;
-        public const short OCSP_YANIT_DOGRULAMA_SERTIFIKASI_SURE_HATASI = 0x85;
-        public const short OCSP_YANIT_DOGRULAMA_SERTIFIKASI_CRL_HATASI = 0x86;
-        public const short OCSP_YANIT_ZAMANI_YANIT_SERTIFIKASI_GECERLILIK_SURESI_ILE_UYUMSUZ = 0x87;
+        public const short OCSP_BAGLANTISI_KURULAMADI = 61;
+        public const short OCSP_YANIT_GECERSIZ = 62;
+        public const short OCSP_YANIT_DOGRULAMA_SERTIFIKASI_BULUNAMADI = 63;
+        public const short OCSP_YANIT_DOGRULAMA_ISLEMINDE_HATA = 64;
+        public const short OCSP_YANIT_BILINMEYEN_IMZA_ALGORITMASI = 65;
+        public const short OCSP_SERTIFIKA_GECERLI = 66;
+        public const short OCSP_SERTIFIKA_IPTAL_EDILMIS = 67;
+        public const short OCSP_SERTIFIKA_BILINMIYOR = 68;
+        public const short OCSP_KONTROLU_YAPILAMAZ_ESHS_SERTIFIKASI_BULUNAMADI = 69;
+        public const short OCSP_YANIT_DOGRULAMA_SERTIFIKASI_DOGRULANAMADI = 131;
+        public const short OCSP_SORGU_YAPISI_OLUSTURULAMADI = 132;
+        public const short OCSP_YANIT_DOGRULAMA_SERTIFIKASI_SURE_HATASI = 133;
+        public const short OCSP_YANIT_DOGRULAMA_SERTIFIKASI_CRL_HATASI = 134;
+        public const short OCSP_YANIT_ZAMANI_YANIT_SERTIFIKASI_GECERLILIK_SURESI_ILE_UYUMSUZ = 135;
         public const int CRL_DOSYA_OKUNAMADI = 110;
-        public const int CRL_DOSYA_YAPISI_BOZUK = 0x6f;
-        public const int CRL_KONTROLU_YAPILAMAZ_ESHS_SERTIFIKASI_BULUNAMADI = 0x70;
-        public const int CRL_DOSYASI_UZERINDEKI_IMZA_GECERSIZ = 0x71;
-        public const int CRL_KONTROLUNE_GORE_SERTIFIKA_GECERLI = 0x72;
-        public const int CRL_KONTROLUNE_GORE_SERTIFIKA_IPTAL_EDILMIS = 0x73;
-        public const int CRL_DOSYASINI_IMZALAYAN_ESHS_SERTIFIKASI_BILINMIYOR = 0x74;
-        public const int CRL_KONTROLU_YAPILAMAZ_IMZA_VERI_YAPISI_HATALI = 0x75;
-        public const int CRL_DOSYASI_ESKI = 0x76;
-        public const int CRL_KONTROLUNDE_ISTEMCI_HATASI = 0x77;
+        public const int CRL_DOSYA_YAPISI_BOZUK = 111;
+        public const int CRL_KONTROLU_YAPILAMAZ_ESHS_SERTIFIKASI_BULUNAMADI = 112;
+        public const int CRL_DOSYASI_UZERINDEKI_IMZA_GECERSIZ = 113;
+        public const int CRL_KONTROLUNE_GORE_SERTIFIKA_GECERLI = 114;
+        public const int CRL_KONTROLUNE_GORE_SERTIFIKA_IPTAL_EDILMIS = 115;
+        public const int CRL_DOSYASINI_IMZALAYAN_ESHS_SERTIFIKASI_BILINMIYOR = 116;
+        public const int CRL_KONTROLU_YAPILAMAZ_IMZA_VERI_YAPISI_HATALI = 117;
+        public const int CRL_DOSYASI_ESKI = 118;
+        public const int CRL_KONTROLUNDE_ISTEMCI_HATASI = 119;
         public const int CRL_KONTROLU_YAPILAMAZ_SERTIFIKADA_ADRES_BULUNAMADI = 120;
         public const int ESHS_ZINCIRI_DOGRULANDI = 200;
-        public const int ESHS_ZINCIRI_DOGRULANAMADI = 0xc9;
+        public const int ESHS_ZINCIRI_DOGRULANAMADI = 201;
         public const string SHA_1 = "1.3.14.3.2.26";
         public const string SHA_224 = "2.16.840.1.101.3.4.2.4";
         public const string SHA_256 = "2.16.840.1.101.3.4.2.1";
@@ -132,7 +132,7 @@ namespace BralaNix
         /// Used for the content hash, the attribute hash, the certificate hash in
         /// signing-certificate, and the choice of signature OID, so all of them change together.
         /// </summary>
-        private string imzaOzetAlgoritmasi = "2.16.840.1.101.3.4.2.1";
+        private string imzaOzetAlgoritmasi = SHA_256;
         private DerObjectIdentifier idData = new DerObjectIdentifier("1.2.840.113549.1.7.1");
         private DerObjectIdentifier idSignedData = new DerObjectIdentifier("1.2.840.113549.1.7.2");
 
@@ -170,7 +170,7 @@ namespace BralaNix
         /// </summary>
         public HSMImzaIslemNesnesi()
         {
-            this.status = 1;
+            this.status = DURUM_INIT;
             this.atLeastOneWrongPIN = false;
             this.secilenSertifikaIndex = -1;
             this.eshsSertifikalari = new ArrayList();
@@ -179,14 +179,14 @@ namespace BralaNix
             this.certStatusInSlots = null;
             this.certsInSlots = null;
             this.sonDogrulamaZincir = new ArrayList();
-            this.imzaOzetAlgoritmasi = "2.16.840.1.101.3.4.2.1";
+            this.imzaOzetAlgoritmasi = SHA_256;
             this.altKokleriWebdenIndir = false;
         }
 
         /// <summary>
         /// Loads the wrapper and the vendor library, and is allowed only in state 1. On success it
         /// records the slot count used to bound every later slot index and moves to state 2. If the
-        /// wrapper fails to load it returns 0x7d1; any other failure returns 12.
+        /// wrapper fails to load it returns 2001; any other failure returns 12.
         /// </summary>
         public int hsmFirmaKutuphanesiYukle(string firmaKutuphanesiDosyaAdi)
         {
@@ -196,39 +196,36 @@ namespace BralaNix
                 {
                     Console.WriteLine("akıllı kart yukle status=" + this.status.ToString() + " dosyaadı:" + firmaKutuphanesiDosyaAdi);
                 }
-                if (this.status == 1)
+                if (this.status == DURUM_INIT)
                 {
                     if (!CardLibraryW.loadPSD())
                     {
-                        return 0x7d1;
+                        return 2001;
                     }
                     int num = CardLibraryW.initEnvironmentW(firmaKutuphanesiDosyaAdi);
                     if (num == 0)
                     {
                         this.slotCount = CardLibraryW.getSlotCountW();
                         this.pkcs11DLLFilename = firmaKutuphanesiDosyaAdi;
-                        this.status = 2;
-                        return 11;
+                        this.status = DURUM_FIRMA_KUTUPHANESI_YUKLU;
+                        return ISLEM_TAMAM;
                     }
                     if (writeCons)
                     {
                         Console.WriteLine("initEnvironment res = " + num.ToString());
                     }
-                    return 12;
+                    return ISLEM_YAPILIRKEN_HATA_OLUSTU;
                 }
-                return 13;
+                return ISLEM_SIRASI_UYGUN_DEGIL;
             }
             catch (Exception exception)
             {
                 if (writeCons)
                 {
                     Console.WriteLine(exception.Message);
-                }
-                if (writeCons)
-                {
                     Console.WriteLine(exception.StackTrace);
                 }
-                return 12;
+                return ISLEM_YAPILIRKEN_HATA_OLUSTU;
             }
         }
 
@@ -237,7 +234,7 @@ namespace BralaNix
         /// </summary>
         public int slotSayisiAl()
         {
-            if (this.status == 1)
+            if (this.status == DURUM_INIT)
             {
                 return 0;
             }
@@ -271,11 +268,11 @@ namespace BralaNix
                 {
                     Console.WriteLine("slotCount:" + this.slotCount.ToString());
                 }
-                return 12;
+                return ISLEM_YAPILIRKEN_HATA_OLUSTU;
             }
-            if ((((this.status != 2) || (this.isSessionOpenOrLogin == null)) || ((this.isSessionOpenOrLogin != null) &&(this.isSessionOpenOrLogin[slotIndeks] != 4))))
+            if ((((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || (this.isSessionOpenOrLogin == null)) || ((this.isSessionOpenOrLogin != null) &&(this.isSessionOpenOrLogin[slotIndeks] != DURUM_KART_LOGIN_TAMAM))))
             {
-                return 13;
+                return ISLEM_SIRASI_UYGUN_DEGIL;
             }
             int res = CardLibraryW.readAllCertificatesW(slotIndeks);
             if (writeCons)
@@ -285,7 +282,7 @@ namespace BralaNix
             if (res != 0)
             {
                 this.hataDetayNo = res;
-                return -2;
+                return ISLEM_YAPILIRKEN_HATA_OLUSTU_HATA_DETAY_NO_AL;
             }
             if (writeCons)
             {
@@ -310,7 +307,7 @@ namespace BralaNix
             {
                 Console.WriteLine("Certs array ready");
             }
-            return 11;
+            return ISLEM_TAMAM;
         }
 
         /// <summary>
@@ -323,13 +320,13 @@ namespace BralaNix
             {
                 if (slotIndeks >= this.slotCount)
                 {
-                    return 12;
+                    return ISLEM_YAPILIRKEN_HATA_OLUSTU;
                 }
                 // Before any session exists the arrays are null, so the state check is skipped and
                 // the open is allowed.
-                if (((this.status != 2) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] != 0))))
+                if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] != 0))))
                 {
-                    return 13;
+                    return ISLEM_SIRASI_UYGUN_DEGIL;
                 }
                 int res = CardLibraryW.openSessionW(slotIndeks);
                 if (writeCons)
@@ -339,7 +336,7 @@ namespace BralaNix
                 if (res != 0)
                 {
                     this.hataDetayNo = res;
-                    return -2;
+                    return ISLEM_YAPILIRKEN_HATA_OLUSTU_HATA_DETAY_NO_AL;
                 }
                 if (this.isSessionOpenOrLogin == null)
                 {
@@ -353,7 +350,7 @@ namespace BralaNix
                 {
                     Console.WriteLine("Session array ready");
                 }
-                this.isSessionOpenOrLogin[slotIndeks] = 3;
+                this.isSessionOpenOrLogin[slotIndeks] = DURUM_KART_OTURUMU_ACILDI;
                 if (this.certCountInSlots == null)
                 {
                     this.certCountInSlots = new int[this.slotCount];
@@ -370,19 +367,16 @@ namespace BralaNix
                 {
                     this.certsInSlots = new AkilliKarttakiSertifika[this.slotCount][];
                 }
-                return 11;
+                return ISLEM_TAMAM;
             }
             catch (Exception exception)
             {
                 if (writeCons)
                 {
                     Console.WriteLine(exception.Message);
-                }
-                if (writeCons)
-                {
                     Console.WriteLine(exception.StackTrace);
                 }
-                return 12;
+                return ISLEM_YAPILIRKEN_HATA_OLUSTU;
             }
         }
 
@@ -398,34 +392,31 @@ namespace BralaNix
                 // throws and returns 12.
                 if (slotIndeks > this.slotCount)
                 {
-                    return 12;
+                    return ISLEM_YAPILIRKEN_HATA_OLUSTU;
                 }
-                if (((this.status != 2) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
+                if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
                 {
-                    return 13;
+                    return ISLEM_SIRASI_UYGUN_DEGIL;
                 }
                 int res = CardLibraryW.closeSessionW(slotIndeks);
                 if (res != 0)
                 {
-                    return 12;
+                    return ISLEM_YAPILIRKEN_HATA_OLUSTU;
                 }
                 this.isSessionOpenOrLogin[slotIndeks] = 0;
                 this.certStatusInSlots[slotIndeks] = null;
                 this.certCountInSlots[slotIndeks] = 0;
                 this.certsInSlots[slotIndeks] = null;
-                return 11;
+                return ISLEM_TAMAM;
             }
             catch (Exception exception)
             {
                 if (writeCons)
                 {
                     Console.WriteLine(exception.Message);
-                }
-                if (writeCons)
-                {
                     Console.WriteLine(exception.StackTrace);
                 }
-                return 12;
+                return ISLEM_YAPILIRKEN_HATA_OLUSTU;
             }
         }
 
@@ -437,9 +428,9 @@ namespace BralaNix
         {
             try
             {
-                if (this.status == 1)
+                if (this.status == DURUM_INIT)
                 {
-                    return 13;
+                    return ISLEM_SIRASI_UYGUN_DEGIL;
                 }
                 switch (CardLibraryW.finalizeW())
                 {
@@ -450,22 +441,19 @@ namespace BralaNix
                         this.certStatusInSlots = null;
                         this.certsInSlots = null;
                         this.slotCount = 0;
-                        this.status = 1;
-                        return 11;
+                        this.status = DURUM_INIT;
+                        return ISLEM_TAMAM;
                 }
-                return 12;
+                return ISLEM_YAPILIRKEN_HATA_OLUSTU;
             }
             catch (Exception exception)
             {
                 if (writeCons)
                 {
                     Console.WriteLine(exception.Message);
-                }
-                if (writeCons)
-                {
                     Console.WriteLine(exception.StackTrace);
                 }
-                return 12;
+                return ISLEM_YAPILIRKEN_HATA_OLUSTU;
             }
         }
 
@@ -487,13 +475,13 @@ namespace BralaNix
         {
             if (slotIndeks >= this.slotCount)
             {
-                this.hataDetayNo = 12;
-                return -2;
+                this.hataDetayNo = ISLEM_YAPILIRKEN_HATA_OLUSTU;
+                return ISLEM_YAPILIRKEN_HATA_OLUSTU_HATA_DETAY_NO_AL;
             }
-            if (((this.status != 2) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
+            if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
             {
-                this.hataDetayNo = 13;
-                return -2;
+                this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
+                return ISLEM_YAPILIRKEN_HATA_OLUSTU_HATA_DETAY_NO_AL;
             }
             return CardLibraryW.getPrivateKeyCountW();
         }
@@ -502,12 +490,12 @@ namespace BralaNix
         {
             if (slotIndeks >= this.slotCount)
             {
-                this.hataDetayNo = 12;
+                this.hataDetayNo = ISLEM_YAPILIRKEN_HATA_OLUSTU;
                 return null;
             }
-            if (((this.status != 2) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
+            if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
             {
-                this.hataDetayNo = 13;
+                this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                 return null;
             }
             // The key index is passed on unchecked; the card library decides what an out-of-range
@@ -519,12 +507,12 @@ namespace BralaNix
         {
             if (slotIndeks >= this.slotCount)
             {
-                this.hataDetayNo = 12;
+                this.hataDetayNo = ISLEM_YAPILIRKEN_HATA_OLUSTU;
                 return null;
             }
-            if (((this.status != 2) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
+            if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
             {
-                this.hataDetayNo = 13;
+                this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                 return null;
             }
             return CardLibraryW.getPrivateKeyLabelW(anahtarIndeks);
@@ -538,13 +526,13 @@ namespace BralaNix
         {
             if (slotIndeks >= this.slotCount)
             {
-                this.hataDetayNo = 12;
-                return -2;
+                this.hataDetayNo = ISLEM_YAPILIRKEN_HATA_OLUSTU;
+                return ISLEM_YAPILIRKEN_HATA_OLUSTU_HATA_DETAY_NO_AL;
             }
-            if (((this.status != 2) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
+            if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
             {
-                this.hataDetayNo = 13;
-                return -2;
+                this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
+                return ISLEM_YAPILIRKEN_HATA_OLUSTU_HATA_DETAY_NO_AL;
             }
             return this.certCountInSlots[slotIndeks];
         }
@@ -553,12 +541,12 @@ namespace BralaNix
         {
             if (slotIndeks >= this.slotCount)
             {
-                this.hataDetayNo = 12;
+                this.hataDetayNo = ISLEM_YAPILIRKEN_HATA_OLUSTU;
                 return null;
             }
-            if (((this.status != 2) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
+            if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
             {
-                this.hataDetayNo = 13;
+                this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                 return null;
             }
             // The certificate index is not bounds-checked, so an index past the cache throws to
@@ -570,17 +558,17 @@ namespace BralaNix
         {
             if (slotIndeks >= this.slotCount)
             {
-                this.hataDetayNo = 12;
+                this.hataDetayNo = ISLEM_YAPILIRKEN_HATA_OLUSTU;
                 return null;
             }
-            if (((this.status != 2) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
+            if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
             {
-                this.hataDetayNo = 13;
+                this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                 return null;
             }
             if (sertifikaIndeks >= this.certCountInSlots[slotIndeks])
             {
-                this.hataDetayNo = 12;
+                this.hataDetayNo = ISLEM_YAPILIRKEN_HATA_OLUSTU;
                 return null;
             }
             return this.certsInSlots[slotIndeks][sertifikaIndeks].getSertifika().GetEncoded();
@@ -596,19 +584,16 @@ namespace BralaNix
             {
                 X509Certificate certFromFileCont = new X509CertificateParser().ReadCertificate(sertifikaByteDizisi);
                 this.eshsSertifikalari.Add(certFromFileCont);
-                return 11;
+                return ISLEM_TAMAM;
             }
             catch (Exception exception)
             {
                 if (writeCons)
                 {
                     Console.WriteLine(exception.Message);
-                }
-                if (writeCons)
-                {
                     Console.WriteLine(exception.StackTrace);
                 }
-                return 12;
+                return ISLEM_YAPILIRKEN_HATA_OLUSTU;
             }
         }
 
@@ -624,12 +609,9 @@ namespace BralaNix
                 if (writeCons)
                 {
                     Console.WriteLine(exception.Message);
-                }
-                if (writeCons)
-                {
                     Console.WriteLine(exception.StackTrace);
                 }
-                return 12;
+                return ISLEM_YAPILIRKEN_HATA_OLUSTU;
             }
         }
 
@@ -650,12 +632,9 @@ namespace BralaNix
                 if (writeCons)
                 {
                     Console.WriteLine(exception.Message);
-                }
-                if (writeCons)
-                {
                     Console.WriteLine(exception.StackTrace);
                 }
-                return 12;
+                return ISLEM_YAPILIRKEN_HATA_OLUSTU;
             }
         }
 
@@ -678,16 +657,16 @@ namespace BralaNix
                 logYaz(logPath, "SlotIndeks slot sayisindan buyuk veya esit degil !");
                 return ISLEM_YAPILIRKEN_HATA_OLUSTU;
             }
-            if (((this.status != 2) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
+            if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
             {
                 Console.WriteLine("Islem sirasi uygun degil !");
                 logYaz(logPath, "Islem sirasi uygun degil !");
-                return 13;
+                return ISLEM_SIRASI_UYGUN_DEGIL;
             }
             if (sertifikaIndeks >= this.certCountInSlots[slotIndeks])
             {
                 logYaz(logPath, "SertifikaIndeks slot uzerinde bulunan sertifika sayisindan buyuk !");
-                return 12;
+                return ISLEM_YAPILIRKEN_HATA_OLUSTU;
             }
 
             X509Certificate akilliKarttakiCertificate = this.certsInSlots[slotIndeks][sertifikaIndeks].getSertifika();
@@ -837,14 +816,14 @@ namespace BralaNix
                         else
                         {
                             this.zincirDogrulamaHataKodu = kokZincirCRLCevap;
-                            this.zincirDogrulamaInfo = (string)((X509Certificate)this.sonDogrulamaZincir[i]).SubjectDN.GetValueList(new DerObjectIdentifier("2.5.4.3"))[0];
+                            this.zincirDogrulamaInfo = (string)((X509Certificate)this.sonDogrulamaZincir[i]).SubjectDN.GetValueList(Org.BouncyCastle.Asn1.X509.X509Name.CN)[0];
                             return ESHS_ZINCIRI_DOGRULANAMADI;
                         }
                     }
                     else if (kokZincirOCSPCevap != OCSP_SERTIFIKA_GECERLI)
                     {
                         this.zincirDogrulamaHataKodu = kokZincirOCSPCevap;
-                        this.zincirDogrulamaInfo = (string)((X509Certificate)this.sonDogrulamaZincir[i]).SubjectDN.GetValueList(new DerObjectIdentifier("2.5.4.3"))[0];
+                        this.zincirDogrulamaInfo = (string)((X509Certificate)this.sonDogrulamaZincir[i]).SubjectDN.GetValueList(Org.BouncyCastle.Asn1.X509.X509Name.CN)[0];
                         return ESHS_ZINCIRI_DOGRULANAMADI;
                     }
                 }
@@ -880,34 +859,34 @@ namespace BralaNix
                 {
                     Console.WriteLine("slotCount:" + this.slotCount.ToString());
                 }
-                return 12;
+                return ISLEM_YAPILIRKEN_HATA_OLUSTU;
             }
-            if (((this.status != 2) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] != 3)))))
+            if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] != DURUM_KART_OTURUMU_ACILDI)))))
             {
-                return 13;
+                return ISLEM_SIRASI_UYGUN_DEGIL;
             }
             int res = CardLibraryW.loginW(slotIndeks, pin);
             if (res == 0)
             {
-                this.isSessionOpenOrLogin[slotIndeks] = 4;
+                this.isSessionOpenOrLogin[slotIndeks] = DURUM_KART_LOGIN_TAMAM;
                 if (CardLibraryW.readAllRSAPrivateKeysW(slotIndeks) != 0)
                 {
-                    return 12;
+                    return ISLEM_YAPILIRKEN_HATA_OLUSTU;
                 }
-                return 11;
+                return ISLEM_TAMAM;
             }
             // These two card codes are mapped to the wrong-PIN and blocked-PIN results. Any other
             // non-zero code is returned as -2, with the raw code in hataDetayNo.
-            if (res == 160)
+            if (res == 0xa0)
             {
-                return 14;
+                return PIN_HATALI;
             }
             if (res == 0xa4)
             {
-                return 0x11;
+                return PIN_BLOKE;
             }
             this.hataDetayNo = res;
-            return -2;
+            return ISLEM_YAPILIRKEN_HATA_OLUSTU_HATA_DETAY_NO_AL;
         }
 
         /// <summary>
@@ -917,20 +896,20 @@ namespace BralaNix
         {
             if (slotIndeks >= this.slotCount)
             {
-                return 12;
+                return ISLEM_YAPILIRKEN_HATA_OLUSTU;
             }
-            if (((this.status != 2) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] != 4)))))
+            if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] != DURUM_KART_LOGIN_TAMAM)))))
             {
-                return 13;
+                return ISLEM_SIRASI_UYGUN_DEGIL;
             }
             int res = CardLibraryW.logoutW(slotIndeks);
             if (res == 0)
             {
-                this.isSessionOpenOrLogin[slotIndeks] = 3;
-                return 11;
+                this.isSessionOpenOrLogin[slotIndeks] = DURUM_KART_OTURUMU_ACILDI;
+                return ISLEM_TAMAM;
             }
             this.hataDetayNo = res;
-            return -2;
+            return ISLEM_YAPILIRKEN_HATA_OLUSTU_HATA_DETAY_NO_AL;
         }
 
         /// <summary>
@@ -943,7 +922,7 @@ namespace BralaNix
 
             if (ozetAlgoritmaOid.Equals(SHA_224))
             {
-                this.imzaOzetAlgoritmasi = "2.16.840.1.101.3.4.2.4";
+                this.imzaOzetAlgoritmasi = SHA_224;
                 return ISLEM_TAMAM;
             }
             else if (ozetAlgoritmaOid.Equals(SHA_256))
@@ -985,7 +964,7 @@ namespace BralaNix
                     this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                     return null;
                 }
-                if (((this.status != 2) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] != 4)))))
+                if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] != DURUM_KART_LOGIN_TAMAM)))))
                 {
                     this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                     return null;
@@ -1032,7 +1011,7 @@ namespace BralaNix
                     this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                     return null;
                 }
-                if (((this.status != 2) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] != 4)))))
+                if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] != DURUM_KART_LOGIN_TAMAM)))))
                 {
                     this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                     return null;
@@ -1079,7 +1058,7 @@ namespace BralaNix
                     this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                     return null;
                 }
-                if (((this.status != 2) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] != 4)))))
+                if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] != DURUM_KART_LOGIN_TAMAM)))))
                 {
                     this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                     return null;
@@ -1098,9 +1077,6 @@ namespace BralaNix
                 if (writeCons)
                 {
                     Console.WriteLine(e.Message);
-                }
-                if (writeCons)
-                {
                     Console.WriteLine(e.StackTrace);
                 }
                 retSignatureValue = null;
@@ -1122,7 +1098,7 @@ namespace BralaNix
                     this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                     return null;
                 }
-                if (((this.status != 2) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] != 4)))))
+                if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] != DURUM_KART_LOGIN_TAMAM)))))
                 {
                     this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                     return null;
@@ -1141,9 +1117,6 @@ namespace BralaNix
                 if (writeCons)
                 {
                     Console.WriteLine(e.Message);
-                }
-                if (writeCons)
-                {
                     Console.WriteLine(e.StackTrace);
                 }
                 retSignatureValue = null;
@@ -1176,9 +1149,6 @@ namespace BralaNix
                 if (writeCons)
                 {
                     Console.WriteLine(e.Message);
-                }
-                if (writeCons)
-                {
                     Console.WriteLine(e.StackTrace);
                 }
                 retSignatureValue = null;
@@ -1221,9 +1191,6 @@ namespace BralaNix
                 if (writeCons)
                 {
                     Console.WriteLine(e.Message);
-                }
-                if (writeCons)
-                {
                     Console.WriteLine(e.StackTrace);
                 }
                 retSignatureValue = null;
@@ -1262,9 +1229,6 @@ namespace BralaNix
                 if (writeCons)
                 {
                     Console.WriteLine(e.Message);
-                }
-                if (writeCons)
-                {
                     Console.WriteLine(e.StackTrace);
                 }
                 retSignatureValue = null;
@@ -1283,17 +1247,17 @@ namespace BralaNix
             {
                 if (slotIndeks >= this.slotCount)
                 {
-                    return 13;
+                    return ISLEM_SIRASI_UYGUN_DEGIL;
                 }
                 // A certificate that has not been validated is refused with the ordering error
                 // code rather than an invalid-certificate code.
                 if (this.certStatusInSlots[slotIndeks][sertifikaIndeks] != 1)
                 {
-                    return 13;
+                    return ISLEM_SIRASI_UYGUN_DEGIL;
                 }
                 if ((this.sonDogrulamaZincir == null) || (this.sonDogrulamaZincir.Count == 0))
                 {
-                    return 13;
+                    return ISLEM_SIRASI_UYGUN_DEGIL;
                 }
                 X509Certificate cert = this.certsInSlots[slotIndeks][sertifikaIndeks].getSertifika();
                 KontrolIslemleri.OCSPIslemleri oi = new KontrolIslemleri.OCSPIslemleri();
@@ -1305,12 +1269,9 @@ namespace BralaNix
                 if (writeCons)
                 {
                     Console.WriteLine(exception.Message);
-                }
-                if (writeCons)
-                {
                     Console.WriteLine(exception.StackTrace);
                 }
-                return 12;
+                return ISLEM_YAPILIRKEN_HATA_OLUSTU;
             }
         }
 
@@ -1324,15 +1285,15 @@ namespace BralaNix
             {
                 if (slotIndeks >= this.slotCount)
                 {
-                    return 13;
+                    return ISLEM_SIRASI_UYGUN_DEGIL;
                 }
                 if (this.certStatusInSlots[slotIndeks][sertifikaIndeks] != 1)
                 {
-                    return 13;
+                    return ISLEM_SIRASI_UYGUN_DEGIL;
                 }
                 if ((this.sonDogrulamaZincir == null) || (this.sonDogrulamaZincir.Count == 0))
                 {
-                    return 13;
+                    return ISLEM_SIRASI_UYGUN_DEGIL;
                 }
                 X509Certificate cert = this.certsInSlots[slotIndeks][sertifikaIndeks].getSertifika();
                 return new KontrolIslemleri.CRLIslemleri().sertifikaCrlKontroluYap(cert, (X509Certificate)this.sonDogrulamaZincir[0]);
@@ -1342,12 +1303,9 @@ namespace BralaNix
                 if (writeCons)
                 {
                     Console.WriteLine(exception.Message);
-                }
-                if (writeCons)
-                {
                     Console.WriteLine(exception.StackTrace);
                 }
-                return 12;
+                return ISLEM_YAPILIRKEN_HATA_OLUSTU;
             }
         }
 
@@ -1480,9 +1438,6 @@ namespace BralaNix
                 if (writeCons)
                 {
                     System.Console.WriteLine(exc.Message);
-                }
-                if (writeCons)
-                {
                     System.Console.WriteLine(exc.StackTrace);
                 }
                 this.hataDetayNo = ISLEM_YAPILIRKEN_HATA_OLUSTU;
@@ -1626,9 +1581,6 @@ namespace BralaNix
                 if (writeCons)
                 {
                     System.Console.WriteLine(exc.Message);
-                }
-                if (writeCons)
-                {
                     System.Console.WriteLine(exc.StackTrace);
                 }
                 return null;
@@ -1643,7 +1595,7 @@ namespace BralaNix
         {
             try
             {
-                if ((slotIndeks >= this.slotCount) || (this.status != 2) || (this.isSessionOpenOrLogin == null) || (this.isSessionOpenOrLogin[slotIndeks] != 4))
+                if ((slotIndeks >= this.slotCount) || (this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || (this.isSessionOpenOrLogin == null) || (this.isSessionOpenOrLogin[slotIndeks] != DURUM_KART_LOGIN_TAMAM))
                 {
                     this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                     return null;
@@ -1697,7 +1649,7 @@ namespace BralaNix
                     {
                         Console.WriteLine("cms - so null");
                     }
-                    this.hataDetayNo = 12;
+                    this.hataDetayNo = ISLEM_YAPILIRKEN_HATA_OLUSTU;
                     return null;
                 }
                 DerOctetString encDigest = new DerOctetString(certKeyAlgId.Equals(ECC_ALGORITHM_ID) ? getECCFinalValue(cardSignature) : cardSignature);
@@ -1715,9 +1667,6 @@ namespace BralaNix
                 if (writeCons)
                 {
                     System.Console.WriteLine(exc.Message);
-                }
-                if (writeCons)
-                {
                     System.Console.WriteLine(exc.StackTrace);
                 }
                 return null;
@@ -1732,7 +1681,7 @@ namespace BralaNix
         {
             try
             {
-                if ((slotIndeks >= this.slotCount) || (this.status != 2) || (this.isSessionOpenOrLogin == null) || (this.isSessionOpenOrLogin[slotIndeks] != 4))
+                if ((slotIndeks >= this.slotCount) || (this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || (this.isSessionOpenOrLogin == null) || (this.isSessionOpenOrLogin[slotIndeks] != DURUM_KART_LOGIN_TAMAM))
                 {
                     this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                     return null;
@@ -1786,7 +1735,7 @@ namespace BralaNix
                     {
                         Console.WriteLine("cms - so null");
                     }
-                    this.hataDetayNo = 12;
+                    this.hataDetayNo = ISLEM_YAPILIRKEN_HATA_OLUSTU;
                     return null;
                 }
                 DerOctetString encDigest = new DerOctetString(certKeyAlgId.Equals(ECC_ALGORITHM_ID) ? getECCFinalValue(cardSignature) : cardSignature);
@@ -1804,9 +1753,6 @@ namespace BralaNix
                 if (writeCons)
                 {
                     System.Console.WriteLine(exc.Message);
-                }
-                if (writeCons)
-                {
                     System.Console.WriteLine(exc.StackTrace);
                 }
                 return null;
@@ -1908,9 +1854,6 @@ namespace BralaNix
                 if (writeCons)
                 {
                     System.Console.WriteLine(exc.Message);
-                }
-                if (writeCons)
-                {
                     System.Console.WriteLine(exc.StackTrace);
                 }
                 return null;
@@ -1969,9 +1912,6 @@ namespace BralaNix
                 if (writeCons)
                 {
                     Console.WriteLine(exc.Message);
-                }
-                if (writeCons)
-                {
                     Console.WriteLine(exc.StackTrace);
                 }
                 return null;
@@ -2015,9 +1955,6 @@ namespace BralaNix
                 if (writeCons)
                 {
                     Console.WriteLine(exc.Message);
-                }
-                if (writeCons)
-                {
                     Console.WriteLine(exc.StackTrace);
                 }
                 return -1000;
@@ -2036,23 +1973,22 @@ namespace BralaNix
             {
                 DerSet digAlgIDSet = new DerSet(counterSinfo.DigestAlgorithm);
 
-                DerObjectIdentifier octStr = new DerObjectIdentifier("1.2.840.113549.1.7.1");
                 DerOctetString encapContentOctetStr = new DerOctetString(parentSigValBytes);
-                Org.BouncyCastle.Asn1.Cms.ContentInfo encapContentInfo = new Org.BouncyCastle.Asn1.Cms.ContentInfo(octStr, encapContentOctetStr);
+                Org.BouncyCastle.Asn1.Cms.ContentInfo encapContentInfo = new Org.BouncyCastle.Asn1.Cms.ContentInfo(idData, encapContentOctetStr);
 
                 // An empty selector matches all certificates in the store.
                 ICollection coll = certStore.GetMatches(new Org.BouncyCastle.X509.Store.X509CertStoreSelector());
                 IEnumerator it = coll.GetEnumerator();
 
                 Asn1Encodable[] certsArr = new Asn1Encodable[coll.Count];
-                int intArr = 0;
+                int i = 0;
                 while (it.MoveNext())
                 {
                     Org.BouncyCastle.Asn1.X509.X509CertificateStructure cert =
                     Org.BouncyCastle.Asn1.X509.X509CertificateStructure.GetInstance(new Asn1InputStream(
                 ((X509Certificate)it.Current).GetEncoded()).ReadObject());
-                    certsArr[intArr] = cert;
-                    intArr++;
+                    certsArr[i] = cert;
+                    i++;
                 }
 
                 DerSet certs = new DerSet(certsArr);
@@ -2063,16 +1999,13 @@ namespace BralaNix
 
 
                 return new Org.BouncyCastle.Asn1.Cms.ContentInfo(
-                    new DerObjectIdentifier("1.2.840.113549.1.7.2"), tmpSignData).GetDerEncoded();
+                    idSignedData, tmpSignData).GetDerEncoded();
             }
             catch (Exception exc)
             {
                 if (writeCons)
                 {
                     Console.WriteLine(exc.Message);
-                }
-                if (writeCons)
-                {
                     Console.WriteLine(exc.StackTrace);
                 }
                 return null;
@@ -2099,9 +2032,6 @@ namespace BralaNix
                 if (writeCons)
                 {
                     Console.WriteLine(exc.Message);
-                }
-                if (writeCons)
-                {
                     Console.WriteLine(exc.StackTrace);
                 }
                 return null;
@@ -2147,9 +2077,6 @@ namespace BralaNix
                 if (writeCons)
                 {
                     Console.WriteLine(exc.Message);
-                }
-                if (writeCons)
-                {
                     Console.WriteLine(exc.StackTrace);
                 }
                 return null;
@@ -2305,9 +2232,6 @@ namespace BralaNix
                 if (writeCons)
                 {
                     Console.WriteLine(e.Message);
-                }
-                if (writeCons)
-                {
                     Console.WriteLine(e.StackTrace);
                 }
                 return false;
@@ -2444,18 +2368,18 @@ namespace BralaNix
             // The six extra bytes are the SEQUENCE tag and length plus a tag and a length byte for
             // each INTEGER.
             byte[] finalValue = new byte[bytesR.Length + bytesS.Length + 6];
-            finalValue[0] = 48;
+            finalValue[0] = 0x30;
             // The length is written in single-byte short form, so the input must be small enough
             // that the sequence content stays under 128 bytes.
             finalValue[1] = (byte)(finalValue.Length - 2);
             int cnt = 2;
 
-            finalValue[cnt++] = 2;
+            finalValue[cnt++] = 0x02;
             finalValue[cnt++] = (byte)(bytesR.Length);
             Array.Copy(bytesR, 0, finalValue, cnt, bytesR.Length);
             cnt += bytesR.Length;
 
-            finalValue[cnt++] = 2;
+            finalValue[cnt++] = 0x02;
             finalValue[cnt++] = (byte)(bytesS.Length);
             Array.Copy(bytesS, 0, finalValue, cnt, bytesS.Length);
             return finalValue;

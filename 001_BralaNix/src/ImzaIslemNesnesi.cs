@@ -173,7 +173,7 @@ namespace BralaNix
         /// Every digest, DigestInfo and signing-certificate hash below uses this field, so the
         /// algorithm id written into a package always matches the hash actually computed.
         /// </summary>
-        private String imzaOzetAlgoritmasi = "2.16.840.1.101.3.4.2.1"; //SHA256 is selected by default, as some providers do not support SHA1
+        private String imzaOzetAlgoritmasi = SHA_256; //SHA256 is selected by default, as some providers do not support SHA1
 
         DerObjectIdentifier idData = new DerObjectIdentifier("1.2.840.113549.1.7.1");
         DerObjectIdentifier idSignedData = new DerObjectIdentifier("1.2.840.113549.1.7.2");
@@ -1239,9 +1239,6 @@ namespace BralaNix
                 if (writeCons)
                 {
                     Console.WriteLine(e.Message);
-                }
-                if (writeCons)
-                {
                     Console.WriteLine(e.StackTrace);
                 }
                 return null;
@@ -1265,9 +1262,6 @@ namespace BralaNix
                 if (writeCons)
                 {
                     Console.WriteLine(e.Message);
-                }
-                if (writeCons)
-                {
                     Console.WriteLine(e.StackTrace);
                 }
                 return null;
@@ -2660,7 +2654,6 @@ namespace BralaNix
                     new DerSet(counterSinfo.DigestAlgorithm);
 
                 /* use data as oid since RFC 2630 defines only 'data' as outer einvelope */
-                DerObjectIdentifier idData = new DerObjectIdentifier("1.2.840.113549.1.7.1");
                 DerOctetString parentSigVal = new DerOctetString(parentSigValBytes);
                 ContentInfo cinfoOfCosi = new ContentInfo(idData, parentSigVal);
 
@@ -2688,7 +2681,7 @@ namespace BralaNix
                     null, signerInfos);
 
                 return new ContentInfo(
-                        new DerObjectIdentifier("1.2.840.113549.1.7.2"), sigData).GetDerEncoded();
+                        this.idSignedData, sigData).GetDerEncoded();
             }
             catch (Exception e)
             {

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using KontrolIslemleri;
 using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Utilities;
 using Org.BouncyCastle.X509;
 
@@ -54,7 +55,7 @@ namespace BralaNix
             if (sertifika != null)
             {
                 // CN -> CommonNames
-                System.Collections.IList CommonNames = sertifika.SubjectDN.GetValueList(new DerObjectIdentifier("2.5.4.3"));
+                System.Collections.IList CommonNames = sertifika.SubjectDN.GetValueList(X509Name.CN);
 
                 // An absent attribute yields null rather than an empty string, so callers can tell
                 // a missing value from an empty one.
@@ -81,7 +82,7 @@ namespace BralaNix
             if (sertifika != null)
             {
                 // C -> Countries
-                System.Collections.IList Countries = sertifika.SubjectDN.GetValueList(new DerObjectIdentifier("2.5.4.6"));
+                System.Collections.IList Countries = sertifika.SubjectDN.GetValueList(X509Name.C);
 
                 if (Countries == null || Countries.Count == 0)
                     return null;
@@ -106,7 +107,7 @@ namespace BralaNix
             if (sertifika != null)
             {
                 // L -> Localities
-                System.Collections.IList Localities = sertifika.SubjectDN.GetValueList(new DerObjectIdentifier("2.5.4.7"));
+                System.Collections.IList Localities = sertifika.SubjectDN.GetValueList(X509Name.L);
 
                 if (Localities == null || Localities.Count == 0)
                     return null;
@@ -130,7 +131,7 @@ namespace BralaNix
             if (sertifika != null)
             {
                 // O -> OrganizationName
-                System.Collections.IList OrganizationNames = sertifika.SubjectDN.GetValueList(new DerObjectIdentifier("2.5.4.10"));
+                System.Collections.IList OrganizationNames = sertifika.SubjectDN.GetValueList(X509Name.O);
 
                 if (OrganizationNames == null || OrganizationNames.Count == 0)
                     return null;
@@ -154,7 +155,7 @@ namespace BralaNix
             if (sertifika != null)
             {
                 // OU -> OrganizationalUnits
-                System.Collections.IList OrganizationalUnits = sertifika.SubjectDN.GetValueList(new DerObjectIdentifier("2.5.4.11"));
+                System.Collections.IList OrganizationalUnits = sertifika.SubjectDN.GetValueList(X509Name.OU);
 
                 if (OrganizationalUnits == null || OrganizationalUnits.Count == 0)
                     return null;
@@ -179,7 +180,7 @@ namespace BralaNix
             if (sertifika != null)
             {
                 // SN -> SerialNumber
-                System.Collections.IList SerialNumber = sertifika.SubjectDN.GetValueList(new DerObjectIdentifier("2.5.4.5"));
+                System.Collections.IList SerialNumber = sertifika.SubjectDN.GetValueList(X509Name.SerialNumber);
 
                 if (SerialNumber == null || SerialNumber.Count == 0)
                     return null;
@@ -225,7 +226,7 @@ namespace BralaNix
             if (sertifika != null)
             {
                 // CN -> CommonNames
-                System.Collections.IList CommonNames = sertifika.IssuerDN.GetValueList(new DerObjectIdentifier("2.5.4.3"));
+                System.Collections.IList CommonNames = sertifika.IssuerDN.GetValueList(X509Name.CN);
 
                 if (CommonNames == null || CommonNames.Count == 0)
                     return null;
@@ -287,16 +288,16 @@ namespace BralaNix
         {
             try
             {
-                Asn1OctetString aiaExt = sertifika.GetExtensionValue(Org.BouncyCastle.Asn1.X509.X509Extensions.AuthorityInfoAccess);
+                Asn1OctetString aiaExt = sertifika.GetExtensionValue(X509Extensions.AuthorityInfoAccess);
                 if (aiaExt == null)
                     return null;
 
-                Org.BouncyCastle.Asn1.X509.AuthorityInformationAccess aia = Org.BouncyCastle.Asn1.X509.AuthorityInformationAccess.GetInstance(
+                AuthorityInformationAccess aia = AuthorityInformationAccess.GetInstance(
                     Asn1Object.FromByteArray(aiaExt.GetOctets()));
-                foreach (Org.BouncyCastle.Asn1.X509.AccessDescription adres in aia.GetAccessDescriptions())
+                foreach (AccessDescription adres in aia.GetAccessDescriptions())
                 {
-                    if (adres.AccessMethod.Equals(Org.BouncyCastle.Asn1.X509.AccessDescription.IdADCAIssuers)
-                        && adres.AccessLocation.TagNo == Org.BouncyCastle.Asn1.X509.GeneralName.UniformResourceIdentifier)
+                    if (adres.AccessMethod.Equals(AccessDescription.IdADCAIssuers)
+                        && adres.AccessLocation.TagNo == GeneralName.UniformResourceIdentifier)
                         return DerIA5String.GetInstance(adres.AccessLocation.Name).GetString();
                 }
                 return null;

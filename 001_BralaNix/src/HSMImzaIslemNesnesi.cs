@@ -270,7 +270,7 @@ namespace BralaNix
                 }
                 return ISLEM_YAPILIRKEN_HATA_OLUSTU;
             }
-            if ((((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || (this.isSessionOpenOrLogin == null)) || ((this.isSessionOpenOrLogin != null) &&(this.isSessionOpenOrLogin[slotIndeks] != DURUM_KART_LOGIN_TAMAM))))
+            if (this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU || this.isSessionOpenOrLogin == null || (this.isSessionOpenOrLogin != null && this.isSessionOpenOrLogin[slotIndeks] != DURUM_KART_LOGIN_TAMAM))
             {
                 return ISLEM_SIRASI_UYGUN_DEGIL;
             }
@@ -324,7 +324,7 @@ namespace BralaNix
                 }
                 // Before any session exists the arrays are null, so the state check is skipped and
                 // the open is allowed.
-                if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] != 0))))
+                if (this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU || (this.isSessionOpenOrLogin != null && this.isSessionOpenOrLogin[slotIndeks] != 0))
                 {
                     return ISLEM_SIRASI_UYGUN_DEGIL;
                 }
@@ -394,7 +394,7 @@ namespace BralaNix
                 {
                     return ISLEM_YAPILIRKEN_HATA_OLUSTU;
                 }
-                if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
+                if (this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU || this.isSessionOpenOrLogin == null || (this.isSessionOpenOrLogin != null && this.isSessionOpenOrLogin[slotIndeks] == 0))
                 {
                     return ISLEM_SIRASI_UYGUN_DEGIL;
                 }
@@ -478,7 +478,7 @@ namespace BralaNix
                 this.hataDetayNo = ISLEM_YAPILIRKEN_HATA_OLUSTU;
                 return ISLEM_YAPILIRKEN_HATA_OLUSTU_HATA_DETAY_NO_AL;
             }
-            if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
+            if (this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU || this.isSessionOpenOrLogin == null || (this.isSessionOpenOrLogin != null && this.isSessionOpenOrLogin[slotIndeks] == 0))
             {
                 this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                 return ISLEM_YAPILIRKEN_HATA_OLUSTU_HATA_DETAY_NO_AL;
@@ -493,7 +493,7 @@ namespace BralaNix
                 this.hataDetayNo = ISLEM_YAPILIRKEN_HATA_OLUSTU;
                 return null;
             }
-            if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
+            if (this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU || this.isSessionOpenOrLogin == null || (this.isSessionOpenOrLogin != null && this.isSessionOpenOrLogin[slotIndeks] == 0))
             {
                 this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                 return null;
@@ -510,7 +510,7 @@ namespace BralaNix
                 this.hataDetayNo = ISLEM_YAPILIRKEN_HATA_OLUSTU;
                 return null;
             }
-            if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
+            if (this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU || this.isSessionOpenOrLogin == null || (this.isSessionOpenOrLogin != null && this.isSessionOpenOrLogin[slotIndeks] == 0))
             {
                 this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                 return null;
@@ -529,7 +529,7 @@ namespace BralaNix
                 this.hataDetayNo = ISLEM_YAPILIRKEN_HATA_OLUSTU;
                 return ISLEM_YAPILIRKEN_HATA_OLUSTU_HATA_DETAY_NO_AL;
             }
-            if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
+            if (this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU || this.isSessionOpenOrLogin == null || (this.isSessionOpenOrLogin != null && this.isSessionOpenOrLogin[slotIndeks] == 0))
             {
                 this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                 return ISLEM_YAPILIRKEN_HATA_OLUSTU_HATA_DETAY_NO_AL;
@@ -544,7 +544,7 @@ namespace BralaNix
                 this.hataDetayNo = ISLEM_YAPILIRKEN_HATA_OLUSTU;
                 return null;
             }
-            if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
+            if (this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU || this.isSessionOpenOrLogin == null || (this.isSessionOpenOrLogin != null && this.isSessionOpenOrLogin[slotIndeks] == 0))
             {
                 this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                 return null;
@@ -561,7 +561,7 @@ namespace BralaNix
                 this.hataDetayNo = ISLEM_YAPILIRKEN_HATA_OLUSTU;
                 return null;
             }
-            if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
+            if (this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU || this.isSessionOpenOrLogin == null || (this.isSessionOpenOrLogin != null && this.isSessionOpenOrLogin[slotIndeks] == 0))
             {
                 this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                 return null;
@@ -657,7 +657,7 @@ namespace BralaNix
                 logYaz(logPath, "SlotIndeks slot sayisindan buyuk veya esit degil !");
                 return ISLEM_YAPILIRKEN_HATA_OLUSTU;
             }
-            if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] == 0)))))
+            if (this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU || this.isSessionOpenOrLogin == null || (this.isSessionOpenOrLogin != null && this.isSessionOpenOrLogin[slotIndeks] == 0))
             {
                 Console.WriteLine("Islem sirasi uygun degil !");
                 logYaz(logPath, "Islem sirasi uygun degil !");
@@ -861,7 +861,7 @@ namespace BralaNix
                 }
                 return ISLEM_YAPILIRKEN_HATA_OLUSTU;
             }
-            if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] != DURUM_KART_OTURUMU_ACILDI)))))
+            if (this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU || this.isSessionOpenOrLogin == null || (this.isSessionOpenOrLogin != null && this.isSessionOpenOrLogin[slotIndeks] != DURUM_KART_OTURUMU_ACILDI))
             {
                 return ISLEM_SIRASI_UYGUN_DEGIL;
             }
@@ -898,7 +898,7 @@ namespace BralaNix
             {
                 return ISLEM_YAPILIRKEN_HATA_OLUSTU;
             }
-            if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] != DURUM_KART_LOGIN_TAMAM)))))
+            if (this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU || this.isSessionOpenOrLogin == null || (this.isSessionOpenOrLogin != null && this.isSessionOpenOrLogin[slotIndeks] != DURUM_KART_LOGIN_TAMAM))
             {
                 return ISLEM_SIRASI_UYGUN_DEGIL;
             }
@@ -964,7 +964,7 @@ namespace BralaNix
                     this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                     return null;
                 }
-                if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] != DURUM_KART_LOGIN_TAMAM)))))
+                if (this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU || this.isSessionOpenOrLogin == null || (this.isSessionOpenOrLogin != null && this.isSessionOpenOrLogin[slotIndeks] != DURUM_KART_LOGIN_TAMAM))
                 {
                     this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                     return null;
@@ -1011,7 +1011,7 @@ namespace BralaNix
                     this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                     return null;
                 }
-                if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] != DURUM_KART_LOGIN_TAMAM)))))
+                if (this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU || this.isSessionOpenOrLogin == null || (this.isSessionOpenOrLogin != null && this.isSessionOpenOrLogin[slotIndeks] != DURUM_KART_LOGIN_TAMAM))
                 {
                     this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                     return null;
@@ -1058,7 +1058,7 @@ namespace BralaNix
                     this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                     return null;
                 }
-                if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] != DURUM_KART_LOGIN_TAMAM)))))
+                if (this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU || this.isSessionOpenOrLogin == null || (this.isSessionOpenOrLogin != null && this.isSessionOpenOrLogin[slotIndeks] != DURUM_KART_LOGIN_TAMAM))
                 {
                     this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                     return null;
@@ -1098,7 +1098,7 @@ namespace BralaNix
                     this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                     return null;
                 }
-                if (((this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU) || ((this.isSessionOpenOrLogin == null) || ((this.isSessionOpenOrLogin != null) && (this.isSessionOpenOrLogin[slotIndeks] != DURUM_KART_LOGIN_TAMAM)))))
+                if (this.status != DURUM_FIRMA_KUTUPHANESI_YUKLU || this.isSessionOpenOrLogin == null || (this.isSessionOpenOrLogin != null && this.isSessionOpenOrLogin[slotIndeks] != DURUM_KART_LOGIN_TAMAM))
                 {
                     this.hataDetayNo = ISLEM_SIRASI_UYGUN_DEGIL;
                     return null;
